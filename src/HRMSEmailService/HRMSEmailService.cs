@@ -1788,6 +1788,7 @@ namespace HRMSEmailService
             // HRMSEmailService
             // 
             this.ServiceName = "HRMSEmailService";
+            this.CanPauseAndContinue = true;
 
         }
 
