@@ -3,12 +3,49 @@ using Xunit;
 
 namespace HRMSEmailService.Tests
 {
+    /// <summary>The rules that the service's send jobs rest on.</summary>
     public class ServiceRulesTests
     {
         [Fact]
-        public void ConfigIsRead()
+        public void IsEmailAcceptsAddressesAndRefusesTheRest()
         {
-            Assert.Equal("SQLSERVER", HRMSEmailService.DBName());
+            HRMSEmailService service = new HRMSEmailService();
+            Assert.True(service.IsEmail("alice@example.com"));
+            Assert.True(service.IsEmail("first.last+tag@mail.example.org"));
+            Assert.False(service.IsEmail("not-an-address"));
+            Assert.False(service.IsEmail("alice@example"));
+            Assert.False(service.IsEmail("@example.com"));
+            Assert.False(service.IsEmail(""));
+        }
+
+        [Fact]
+        public void EventLogHelperLaysOutTheMessageAndAnswersMinusOneOnFailure()
+        {
+            EventLogHelper helper = new EventLogHelper("App", "Page.cs", "Name.Space", "Method") { Message = "text" };
+            string nl = Environment.NewLine;
+            Assert.Equal("Page Name :: Page.cs" + nl + "NameSpace :: Name.Space" + nl + "Method Name :: Method" + nl + "Message :: text" + nl,
+                helper.compileCompleteMessage());
+            Assert.Equal(-1, helper.createEventLogForError((Exception)null));
+        }
+
+        [Fact]
+        public void GetOriginalExceptionFollowsInnerExceptionsToTheDeepest()
+        {
+            Exception deepest = new InvalidOperationException("deepest");
+            Assert.Same(deepest, new Exception("outer", new Exception("middle", deepest)).GetOriginalException());
+            Assert.Same(deepest, deepest.GetOriginalException());
+        }
+
+        [Fact]
+        public void SendAsyncEmailWritesTheFailureAsTheStatusWhenTheSettingsRowIsMissing()
+        {
+            TestServers.Reset();
+            TestServers.Execute("DELETE FROM SETUP_EMAILCONFIG");
+            TestServers.Queue("nosettings", "alice@example.com", "No settings", "<p>x</p>");
+
+            new HRMSEmailService().SendAsyncEmail();
+
+            Assert.StartsWith("There is no row at position 0.", TestServers.Status("nosettings"));
         }
     }
 }

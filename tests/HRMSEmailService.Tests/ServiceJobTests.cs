@@ -1,0 +1,78 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Xml.Linq;
+using Xunit;
+
+namespace HRMSEmailService.Tests
+{
+    /// <summary>The service's jobs, through its own code as Program and mono-service join it.</summary>
+    public class ServiceJobTests
+    {
+        /// <summary>Copies the built service beside a config of its own, with the given settings.</summary>
+        private static string InstallCopy(params string[] settings)
+        {
+            string dir = Path.Combine(TestServers.RunDir, "service-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            foreach (string file in new[] { "HRMSEmailService.exe", "Microsoft.Exchange.WebServices.dll" })
+                File.Copy(Path.Combine(bin, file), Path.Combine(dir, file));
+            XDocument config = XDocument.Load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
+            for (int i = 0; i < settings.Length; i += 2)
+                config.Descendants("add").First(e => (string)e.Attribute("key") == settings[i]).SetAttributeValue("value", settings[i + 1]);
+            config.Save(Path.Combine(dir, "HRMSEmailService.exe.config"));
+            return dir;
+        }
+
+        private static void Signal(Process process, string signal)
+        {
+            Process.Start("kill", "-" + signal + " " + process.Id).WaitForExit();
+        }
+
+        [Fact]
+        public void MonoServiceStartsPollsSendsPausesContinuesAndStops()
+        {
+            TestServers.Reset();
+            string marker = Guid.NewGuid().ToString("N");
+            TestServers.Queue("s2-a", "alice@example.com", "To Alice " + marker, "<p>Dear <b>Alice</b></p>");
+            TestServers.Queue("s2-b", "bob@example.com", "To Bob " + marker, "<p>Dear Bob</p>");
+            TestServers.Queue("s2-bad", "not-an-address", "Nowhere " + marker, "<p>x</p>");
+            string dir = InstallCopy("servicepollinterval", "500", "EventLogTag", "1", "PerformaceEmail", "0");
+            ProcessStartInfo start = new ProcessStartInfo("mono-service", "--no-daemon -l:" + Path.Combine(dir, "lock") + " HRMSEmailService.exe")
+            { WorkingDirectory = dir, UseShellExecute = false };
+            start.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(dir, "eventlog");
+
+            using (Process service = Process.Start(start))
+            {
+                try
+                {
+                    Assert.True(TestServers.WaitFor(() => TestServers.Status("s2-a") == "Sent" && TestServers.Status("s2-b") == "Sent"));
+                    Assert.Equal("Wrong Email Address", TestServers.Status("s2-bad"));
+                    string alice = Assert.Single(TestServers.Mails("To Alice " + marker));
+                    Assert.Contains("To: alice@example.com", alice);
+                    Assert.Contains("<p>Dear <b>Alice</b></p>", alice);
+                    Assert.Single(TestServers.Mails("To Bob " + marker));
+                    Assert.Contains(Directory.GetFiles(Path.Combine(dir, "eventlog"), "*.log", SearchOption.AllDirectories),
+                        f => File.ReadAllText(f).Contains("Get topNRecords"));
+
+                    Signal(service, "USR1");
+                    Thread.Sleep(1500);
+                    TestServers.Queue("s1-paused", "carol@example.com", "While paused " + marker, "<p>later</p>");
+                    Thread.Sleep(2000);
+                    Assert.Equal("Pending", TestServers.Status("s1-paused"));
+                    Signal(service, "USR2");
+                    Assert.True(TestServers.WaitFor(() => TestServers.Status("s1-paused") == "Sent"));
+
+                    Signal(service, "TERM");
+                    Assert.True(service.WaitForExit(10000));
+                }
+                finally
+                {
+                    if (!service.HasExited) service.Kill();
+                }
+            }
+        }
+    }
+}
