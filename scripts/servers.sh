@@ -41,7 +41,10 @@ start() {
         "Host=127.0.0.1;Port=$PG_PORT;Username=postgres;Database=hrms" "$ROOT/src/Database/HRMSSchema.sql" \
         >"$RUN_DIR/standin.log" 2>&1 &
     echo $! >"$RUN_DIR/standin.pid"
-    /usr/bin/python3 -m aiosmtpd -n -l "127.0.0.1:$SMTP_PORT" -c aiosmtpd.handlers.Mailbox "$RUN_DIR/mail" \
+    # The queued HTML bodies are one long line: raise aiosmtpd's line limit (1001) so it takes them.
+    /usr/bin/python3 -c 'import sys, aiosmtpd.smtp, aiosmtpd.main
+aiosmtpd.smtp.SMTP.line_length_limit = 1 << 20
+aiosmtpd.main.main(sys.argv[1:])' -n -l "127.0.0.1:$SMTP_PORT" -c aiosmtpd.handlers.Mailbox "$RUN_DIR/mail" \
         >"$RUN_DIR/smtp.log" 2>&1 &
     echo $! >"$RUN_DIR/smtp.pid"
     wait_port "$SQL_PORT"
