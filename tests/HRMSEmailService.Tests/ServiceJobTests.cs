@@ -11,7 +11,7 @@ namespace HRMSEmailService.Tests
     /// <summary>The service's jobs, through its own code as Program and mono-service join it.</summary>
     public class ServiceJobTests
     {
-        /// <summary>Copies the built service beside a config of its own, with the given settings.</summary>
+        /// <summary>Copies the built service beside a config of its own, with the given settings (null: left out).</summary>
         private static string InstallCopy(params string[] settings)
         {
             string dir = Path.Combine(TestServers.RunDir, "service-" + Guid.NewGuid().ToString("N"));
@@ -21,7 +21,11 @@ namespace HRMSEmailService.Tests
                 File.Copy(Path.Combine(bin, file), Path.Combine(dir, file));
             XDocument config = XDocument.Load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
             for (int i = 0; i < settings.Length; i += 2)
-                config.Descendants("add").First(e => (string)e.Attribute("key") == settings[i]).SetAttributeValue("value", settings[i + 1]);
+            {
+                XElement setting = config.Descendants("add").First(e => (string)e.Attribute("key") == settings[i]);
+                if (settings[i + 1] == null) setting.Remove();
+                else setting.SetAttributeValue("value", settings[i + 1]);
+            }
             config.Save(Path.Combine(dir, "HRMSEmailService.exe.config"));
             return dir;
         }
@@ -73,6 +77,40 @@ namespace HRMSEmailService.Tests
                     if (!service.HasExited) service.Kill();
                 }
             }
+        }
+    
+
+        private static XDocument Install(params string[] parameters)
+        {
+            string dir = InstallCopy("PerformaceEmail", null);
+            ProcessStartInfo start = new ProcessStartInfo("mono", "InstallUtil.exe " + Path.Combine(dir, "HRMSEmailService.exe") + " " + string.Join(" ", parameters))
+            { WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory, UseShellExecute = false };
+            using (Process installUtil = Process.Start(start))
+            {
+                installUtil.WaitForExit();
+                Assert.Equal(0, installUtil.ExitCode);
+            }
+            return XDocument.Load(Path.Combine(dir, "HRMSEmailService.exe.config"));
+        }
+
+        private static string Value(XDocument config, string attribute, string name, string valueAttribute)
+        {
+            return config.Descendants("add").Where(e => (string)e.Attribute(attribute) == name).Select(e => (string)e.Attribute(valueAttribute)).SingleOrDefault();
+        }
+
+        [Fact]
+        public void InstallerWritesTheConnectionSettingsIntoTheConfig()
+        {
+            XDocument sqlServer = Install("/DataSource=127.0.0.1,14330", "/InitialCatalog=hrms", "/UserID=sa", "/Password=pw", "/DatabaseType=1", "/PerfEmail=1");
+            Assert.Equal("Data Source =127.0.0.1,14330;Initial Catalog=hrms; User ID =sa; Password =pw", Value(sqlServer, "name", "HRMSConnectionStringSqlServer", "connectionString"));
+            Assert.Equal("SQLSERVER", Value(sqlServer, "key", "HRMSDatabaseName", "value"));
+            Assert.Equal("1", Value(sqlServer, "key", "PerformaceEmail", "value"));
+
+            XDocument oracle = Install("/DataSource=ORCL", "/UserID=hr", "/Password=pw", "/DatabaseType=2", "/PerfEmail=2");
+            Assert.Equal("Data Source =ORCL;;Persist Security Info=True;; User ID =hr; Password =pw", Value(oracle, "name", "HRMSConnectionStringORACLE", "connectionString"));
+            Assert.Null(Value(oracle, "name", "HRMSConnectionStringSqlServer", "connectionString"));
+            Assert.Equal("ORACLE", Value(oracle, "key", "HRMSDatabaseName", "value"));
+            Assert.Equal("0", Value(oracle, "key", "PerformaceEmail", "value"));
         }
     }
 }
