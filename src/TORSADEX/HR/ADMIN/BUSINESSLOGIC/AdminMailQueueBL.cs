@@ -10,8 +10,7 @@ namespace TORSADEX.HR.ADMIN.BUSINESSLOGIC
     {
         public int Insert(IEnvelope _envelope)
         {
-            ICRUDOperations obj = new AdminMailQueueData();
-            return obj.Create(_envelope);
+            return new AdminMailQueueData().Create(_envelope);
         }
 
         public int Edit(IEnvelope _envelope)

@@ -7,7 +7,7 @@ using TORSADEX.HR.ADMIN.CORE;
 
 namespace TORSADEX.HR.ADMIN.DATA
 {
-    internal class AdminMailQueueData : ICRUDOperations
+    internal class AdminMailQueueData
     {
         /// <summary>
         /// Writes the envelope's AdminMailQueueSchema as one ADMIN_MAILQUEUE row and returns the
@@ -34,26 +34,6 @@ namespace TORSADEX.HR.ADMIN.DATA
             database.AddInParameter(command, "MQ_EXPIRY", DbType.DateTime, Obj.MailQueueExpiry);
             database.AddInParameter(command, "ENTEREDBY", DbType.String, Obj.MailQueueEnteredBy);
             return database.ExecuteNonQuery(command);
-        }
-
-        public int Update(IEnvelope _envelope)
-        {
-            return 0;
-        }
-
-        public int Delete(IEnvelope _envelope)
-        {
-            return 0;
-        }
-
-        public IEnvelope SelectByID(IEnvelope _envelope)
-        {
-            return null;
-        }
-
-        public IEnvelope SelectAll(RecordStatus _status)
-        {
-            return null;
         }
     }
 }
