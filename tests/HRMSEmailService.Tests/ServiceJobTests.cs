@@ -43,7 +43,7 @@ namespace HRMSEmailService.Tests
             TestServers.Queue("s2-a", "alice@example.com", "To Alice " + marker, "<p>Dear <b>Alice</b></p>");
             TestServers.Queue("s2-b", "bob@example.com", "To Bob " + marker, "<p>Dear Bob</p>");
             TestServers.Queue("s2-bad", "not-an-address", "Nowhere " + marker, "<p>x</p>");
-            string dir = InstallCopy("servicepollinterval", "1000", "EventLogTag", "1", "PerformaceEmail", "0");
+            string dir = InstallCopy("servicepollinterval", "3000", "EventLogTag", "1", "PerformaceEmail", "0");
             ProcessStartInfo start = new ProcessStartInfo("mono-service", "--no-daemon -l:" + Path.Combine(dir, "lock") + " HRMSEmailService.exe")
             { WorkingDirectory = dir, UseShellExecute = false };
             start.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(dir, "eventlog");
@@ -53,6 +53,8 @@ namespace HRMSEmailService.Tests
                 try
                 {
                     Assert.True(TestServers.WaitFor(() => TestServers.Status("s2-a") == "Sent" && TestServers.Status("s2-b") == "Sent"));
+                    // Paused right after a tick: a tick that is still running restarts the timer.
+                    Signal(service, "USR1");
                     Assert.Equal("Wrong Email Address", TestServers.Status("s2-bad"));
                     // A poll before the send's callback may send a row again (see ConfigureSMTP).
                     string alice = TestServers.Mails("To Alice " + marker).First();
@@ -62,10 +64,8 @@ namespace HRMSEmailService.Tests
                     Assert.Contains(Directory.GetFiles(Path.Combine(dir, "eventlog"), "*.log", SearchOption.AllDirectories),
                         f => File.ReadAllText(f).Contains("Get topNRecords"));
 
-                    Signal(service, "USR1");
-                    Thread.Sleep(1500);
                     TestServers.Queue("s1-paused", "carol@example.com", "While paused " + marker, "<p>later</p>");
-                    Thread.Sleep(2000);
+                    Thread.Sleep(4000);
                     Assert.Equal("Pending", TestServers.Status("s1-paused"));
                     Signal(service, "USR2");
                     Assert.True(TestServers.WaitFor(() => TestServers.Status("s1-paused") == "Sent"));
