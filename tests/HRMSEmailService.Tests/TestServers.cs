@@ -23,13 +23,7 @@ namespace HRMSEmailService.Tests
 
         public static void Execute(string sql, params object[] values)
         {
-            using (SqlConnection connection = new SqlConnection(ConfigurationManager.ConnectionStrings["HRMSConnectionStringSqlServer"].ConnectionString))
-            using (SqlCommand command = new SqlCommand(sql, connection))
-            {
-                for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i] ?? DBNull.Value);
-                connection.Open();
-                command.ExecuteNonQuery();
-            }
+            Query(sql, values);
         }
 
         public static DataTable Query(string sql, params object[] values)
