@@ -152,9 +152,7 @@ namespace HRMSEmailService
         } 
         /// <summary>
         /// This is the synchronous SMTP path. One SmtpClient is built for the whole batch from the
-        /// first row of setup_emailconfig. The client is disposed after the first successful send,
-        /// so a later send in the same batch may throw and record that row's exception text as its
-        /// status.
+        /// first row of setup_emailconfig, and it is disposed once the batch is done.
         /// </summary>
         public void SendEmail()
         {
@@ -254,7 +252,6 @@ namespace HRMSEmailService
                             serv.Port = int.Parse(port);
 
                             serv.Send(objMessage);
-                            serv.Dispose();
 
                             // The status moves from 'Pending' to 'Sent' only after Send returns
                             // without throwing, so a row whose update fails is sent again on the
@@ -282,6 +279,7 @@ namespace HRMSEmailService
                         int l = ExecuteQuery("UPDATE ADMIN_MAILQUEUE SET MQ_STATUS='" + ex.Message.ToString().Replace("'", "''") + " ---InnerException:  " + ex.GetBaseException().Message.Replace("'", "''") + " ---StackTrace:" + strStackTrace.Replace("'", "''") + "' WHERE MQ_ID='" + datarow["MQ_ID"].ToString().Replace("'", "''") + "' ");
                     }
                 }
+                serv.Dispose();
             }
         }
 
@@ -1199,11 +1197,9 @@ namespace HRMSEmailService
                         // end of 10 Mar checked on 11 Mar gives "1". An end time with a
                         // time-of-day part gives a fraction such as "0.5", which never equals "1".
                         days = (_Ended - _now).TotalDays.ToString();
-                        // Convert.ToInt32 on the string rounds to the nearest integer, and a
-                        // fractional value such as "1.5" goes through the current culture's
-                        // decimal separator. _days > 1 therefore means at least two days past the
-                        // scheduled end.
-                        _days = Convert.ToInt32((_Ended - _now).TotalDays.ToString());
+                        // Convert.ToInt32 rounds the days to the nearest integer, so _days > 1
+                        // means about two days or more past the scheduled end.
+                        _days = Convert.ToInt32((_Ended - _now).TotalDays);
 
                         // The first row has no previous row, so it is handled without the
                         // neighbour comparisons that the other branch makes with data.Rows[index -
@@ -1305,9 +1301,7 @@ namespace HRMSEmailService
                                 DataRow currentRow = data.Rows[dataRowIndex];
 
                                 // The overdue branch applies the same neighbour rules as the
-                                // one-day branch above, but uses the overdue wording only for the
-                                // next-stage case. The other two cases still queue the one-day
-                                // text.
+                                // one-day branch above, with the overdue wording.
                                 if (dataRowIndex < (dataSetLength - 1))
                                 {
                                     if (null != dataSet.Tables[0].Rows[dataRowIndex + 1].ToString())
@@ -1332,14 +1326,14 @@ namespace HRMSEmailService
                                             }
                                             else if (previousDataRow["Asmstg_status"].ToString() == "Final")
                                             {
-                                                k = InsertPendingEmpQuery(dataRow["Asesee_Name"].ToString(), dataRow["Appraiser_Name"].ToString(), dataRow["PLN_TITLE"].ToString(), dataRow["AsmSchDt_DateScheduled"].ToString(), dataRow["AsmSchDt_DateScheduledEnd"].ToString(), dataRow["Appraiser_Email"].ToString());
+                                                k = InsertPendingEmpQueryGeneral(dataRow["Asesee_Name"].ToString(), dataRow["Appraiser_Name"].ToString(), dataRow["PLN_TITLE"].ToString(), dataRow["AsmSchDt_DateScheduled"].ToString(), dataRow["AsmSchDt_DateScheduledEnd"].ToString(), dataRow["Appraiser_Email"].ToString());
                                                 result = UPDATEFLAG(dataRow["AsmSch_CandidateId"].ToString(), dataRow["AsmSch_Id"].ToString(), dataRow["PLNSTG_ID"].ToString());
                                             }
                                         }
                                         else if ((currentRow["Email_intimation_Auto"].ToString() == "") 
                                             && currentRow["Asmstg_status"].ToString() != "Final")
                                         {
-                                            k = InsertPendingEmpQuery(dataRow["Asesee_Name"].ToString(), dataRow["Appraiser_Name"].ToString(), dataRow["PLN_TITLE"].ToString(), dataRow["AsmSchDt_DateScheduled"].ToString(), dataRow["AsmSchDt_DateScheduledEnd"].ToString(), dataRow["Appraiser_Email"].ToString());
+                                            k = InsertPendingEmpQueryGeneral(dataRow["Asesee_Name"].ToString(), dataRow["Appraiser_Name"].ToString(), dataRow["PLN_TITLE"].ToString(), dataRow["AsmSchDt_DateScheduled"].ToString(), dataRow["AsmSchDt_DateScheduledEnd"].ToString(), dataRow["Appraiser_Email"].ToString());
                                             result = UPDATEFLAG(dataRow["AsmSch_CandidateId"].ToString(), dataRow["AsmSch_Id"].ToString(), dataRow["PLNSTG_ID"].ToString());
                                         }
                                     }

@@ -125,7 +125,7 @@ namespace HRMSEmailService
             string perfe = Context.Parameters["PerfEmail"];
             if (perfe == "1")
             {
-                string PerformaceEmail = ConfigurationManager.AppSettings["PerformaceEmail"];
+                string PerformaceEmail = settings["PerformaceEmail"]?.Value;
                 if (!string.IsNullOrEmpty(PerformaceEmail))
                 {
                     settings["PerformaceEmail"].Value = "1";
@@ -137,7 +137,7 @@ namespace HRMSEmailService
             }
             else if (perfe == "2")
             {
-                string PerformaceEmail = ConfigurationManager.AppSettings["PerformaceEmail"];
+                string PerformaceEmail = settings["PerformaceEmail"]?.Value;
                 if (!string.IsNullOrEmpty(PerformaceEmail))
                 {
                     settings["PerformaceEmail"].Value = "0";
@@ -151,7 +151,7 @@ namespace HRMSEmailService
             }
             else
             {
-                string PerformaceEmail = ConfigurationManager.AppSettings["PerformaceEmail"];
+                string PerformaceEmail = settings["PerformaceEmail"]?.Value;
                 if (!string.IsNullOrEmpty(PerformaceEmail))
                 {
                     config.AppSettings.Settings.Remove("PerformaceEmail");

@@ -35,9 +35,9 @@ namespace HRMSEmailService.Tests
                 "(7, 4, 'Schedule', 1, 1, '<p>[[Date]]</p><p>Dear [[First Name]] [[EMP_LASTNAME]] [[Unknown]]</p>[[Table]]')");
         }
 
-        private static void Document(int id, string key, string letter)
+        private static void Document(int id, string key, string letter, int template = 7)
         {
-            TestServers.Execute("INSERT INTO RPT_DOCUMENT (DOC_ID, TMPLT_ID, DOC_KEYVALUES, DOC_NUMBER, DOC_LETTER) VALUES (@p0, 7, @p1, @p2, @p3)", id, key, "7-" + id, letter);
+            TestServers.Execute("INSERT INTO RPT_DOCUMENT (DOC_ID, TMPLT_ID, DOC_KEYVALUES, DOC_NUMBER, DOC_LETTER) VALUES (@p0, @p4, @p1, @p2, @p3)", id, key, template + "-" + id, letter, template);
         }
 
         private static int Generate(string kind, string ids, string key = "E1")
@@ -105,6 +105,7 @@ namespace HRMSEmailService.Tests
             Setup();
             Document(1, "E1", "<p>old</p>");
             Document(2, "E1", "<p>newest</p>");
+            Document(3, "E1", "<p>another template</p>", 12);
 
             Assert.Equal(1, Generate("employees", " 'E1', 'E3' ,, 'E2'"));
 

@@ -12,7 +12,7 @@ namespace HRMSEmailService.Tests
         private static readonly string[] Tables = { "SETUP_EMPLOYEE", "SETUP_EMPLOYEEPLACEMENT", "JPFL_JD", "PRFM_ASMNTPLAN", "PRFM_ASMNTPLANSTAGE",
             "PRFM_ASMNTSCHEDULE", "PRFM_ASMNTSCHDETAIL", "PRFM_ASMNTSCHASESOR", "PRFM_ASMNT", "PRFM_ASMNTSTAGE" };
 
-        private static void Detail(string id, string schedule, string stage, int endDaysAgo, string assessor)
+        private static void Detail(string id, string schedule, string stage, double endDaysAgo, string assessor)
         {
             TestServers.Execute("INSERT INTO PRFM_ASMNTSCHDETAIL (ASMSCHDT_ID, ASMSCH_ID, PLNSTG_ID, ASMSCHDT_DATESCHEDULED, ASMSCHDT_DATESCHEDULEDEND, ASMSCHDT_SENDEMAIL) VALUES (@p0, @p1, @p2, @p3, @p4, '1')",
                 id, schedule, stage, DateTime.Today.AddDays(-endDaysAgo - 10), DateTime.Today.AddDays(-endDaysAgo));
@@ -82,17 +82,22 @@ namespace HRMSEmailService.Tests
         }
 
         [Fact]
-        public void TickQueuesTheOverdueMailForTheFirstRowWithoutCompletion()
+        public void TickQueuesTheOverdueMailForFirstAndLaterRowsPastAnEndWithATimeOfDay()
         {
+            // D1, first, is three days overdue; D2 ended yesterday at 09:00 (no mail); D3, a later
+            // row that is not final, is six days overdue; D4 has not ended and only closes the list.
             Setup();
             Detail("D1", "S1", "ST1", 3, "A1");
+            Detail("D2", "S1", "ST2", 0.625, "A2");
+            Detail("D3", "S2", "ST1", 6, "A2");
+            Detail("D4", "S2", "ST2", -5, "A1");
 
             Tick(new HRMSEmailService());
 
-            DataRow queued = TestServers.Query("SELECT MQ_RECIPIENT, MQ_BODY FROM ADMIN_MAILQUEUE").Rows.Cast<DataRow>().Single();
-            Assert.Equal("adam@example.com", queued["MQ_RECIPIENT"]);
-            Assert.Contains("Already Exceed", (string)queued["MQ_BODY"]);
-            Assert.Equal("1", Flag("D1"));
+            DataTable queued = TestServers.Query("SELECT MQ_RECIPIENT, MQ_BODY FROM ADMIN_MAILQUEUE ORDER BY MQ_RECIPIENT");
+            Assert.Equal(new[] { "adam@example.com", "bea@example.com" }, queued.Rows.Cast<DataRow>().Select(r => r["MQ_RECIPIENT"].ToString()));
+            Assert.All(queued.Rows.Cast<DataRow>(), r => Assert.Contains("Already Exceed", (string)r["MQ_BODY"]));
+            Assert.Equal(new[] { "1", "", "1", "" }, new[] { "D1", "D2", "D3", "D4" }.Select(Flag));
         }
     }
 }

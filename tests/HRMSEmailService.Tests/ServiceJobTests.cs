@@ -81,9 +81,8 @@ namespace HRMSEmailService.Tests
         }
     
 
-        private static XDocument Install(params string[] parameters)
+        private static XDocument Install(string dir, params string[] parameters)
         {
-            string dir = InstallCopy("PerformaceEmail", null);
             ProcessStartInfo start = new ProcessStartInfo("mono", "InstallUtil.exe " + Path.Combine(dir, "HRMSEmailService.exe") + " " + string.Join(" ", parameters))
             { WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory, UseShellExecute = false };
             using (Process installUtil = Process.Start(start))
@@ -102,16 +101,19 @@ namespace HRMSEmailService.Tests
         [Fact]
         public void InstallerWritesTheConnectionSettingsIntoTheConfig()
         {
-            XDocument sqlServer = Install("/DataSource=127.0.0.1,14330", "/InitialCatalog=hrms", "/UserID=sa", "/Password=pw", "/DatabaseType=1", "/PerfEmail=1");
+            string dir = InstallCopy("PerformaceEmail", null);
+            XDocument sqlServer = Install(dir, "/DataSource=127.0.0.1,14330", "/InitialCatalog=hrms", "/UserID=sa", "/Password=pw", "/DatabaseType=1", "/PerfEmail=1");
             Assert.Equal("Data Source =127.0.0.1,14330;Initial Catalog=hrms; User ID =sa; Password =pw", Value(sqlServer, "name", "HRMSConnectionStringSqlServer", "connectionString"));
             Assert.Equal("SQLSERVER", Value(sqlServer, "key", "HRMSDatabaseName", "value"));
             Assert.Equal("1", Value(sqlServer, "key", "PerformaceEmail", "value"));
 
-            XDocument oracle = Install("/DataSource=ORCL", "/UserID=hr", "/Password=pw", "/DatabaseType=2", "/PerfEmail=2");
+            // The reinstalls find PerformaceEmail in the service's config: /PerfEmail=2 sets it, none removes it.
+            XDocument oracle = Install(dir, "/DataSource=ORCL", "/UserID=hr", "/Password=pw", "/DatabaseType=2", "/PerfEmail=2");
             Assert.Equal("Data Source =ORCL;;Persist Security Info=True;; User ID =hr; Password =pw", Value(oracle, "name", "HRMSConnectionStringORACLE", "connectionString"));
             Assert.Null(Value(oracle, "name", "HRMSConnectionStringSqlServer", "connectionString"));
             Assert.Equal("ORACLE", Value(oracle, "key", "HRMSDatabaseName", "value"));
             Assert.Equal("0", Value(oracle, "key", "PerformaceEmail", "value"));
+            Assert.Null(Value(Install(dir, "/DataSource=ORCL", "/UserID=hr", "/Password=pw", "/DatabaseType=2"), "key", "PerformaceEmail", "value"));
         }
     }
 }

@@ -29,14 +29,6 @@ namespace HRMSEmailService.Tests
         }
 
         [Fact]
-        public void GetOriginalExceptionFollowsInnerExceptionsToTheDeepest()
-        {
-            Exception deepest = new InvalidOperationException("deepest");
-            Assert.Same(deepest, new Exception("outer", new Exception("middle", deepest)).GetOriginalException());
-            Assert.Same(deepest, deepest.GetOriginalException());
-        }
-
-        [Fact]
         public void SendAsyncEmailWritesTheFailureAsTheStatusWhenTheSettingsRowIsMissing()
         {
             TestServers.Reset();

@@ -215,8 +215,8 @@ namespace TORSADEX.HR.SERVICES.EMAIL.DATA
         }
        
         /// <summary>
-        /// Returns only the highest DOC_ID for each key value, so regenerating a letter replaces
-        /// the older version here.
+        /// Returns only the highest DOC_ID of the template for each key value, so regenerating a
+        /// letter replaces the older version here.
         /// </summary>
         public DataSet GetDocumentsByDocKeyValue(int TemplateId,String _DocKeyValue)
         {
@@ -227,7 +227,7 @@ namespace TORSADEX.HR.SERVICES.EMAIL.DATA
                         "        ( RPT_DOCUMENT.TMPLT_ID = "+ TemplateId +" ) And "+
                         "        ( RPT_DOCUMENT.DOC_ID = ( SELECT Max( DOC_ID )  "+
                         "                                    FROM RPT_DOCUMENT A "+
-                        "                                   WHERE A.Doc_KeyValues = RPT_DOCUMENT.Doc_KeyValues ) ) "+
+                        "                                   WHERE A.Doc_KeyValues = RPT_DOCUMENT.Doc_KeyValues And A.TMPLT_ID = RPT_DOCUMENT.TMPLT_ID ) ) "+
                         "   ORDER BY DOC_NUMBER ";
 
             DbCommand command = database.GetSqlStringCommand(sql);
