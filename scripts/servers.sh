@@ -35,7 +35,9 @@ start() {
     mkdir -p "$RUN_DIR"
     chmod 777 "$RUN_DIR"
     as_postgres "$PG_BIN/initdb -D '$RUN_DIR/pg' -A trust -U postgres >'$RUN_DIR/initdb.log'"
-    as_postgres "$PG_BIN/pg_ctl -D '$RUN_DIR/pg' -l '$RUN_DIR/pg.log' -w -o '-p $PG_PORT -k $RUN_DIR -c listen_addresses=127.0.0.1' start >/dev/null"
+    # No autovacuum: the tables stay unanalyzed, so PostgreSQL keeps one plan, and one row order,
+    # for the reminder query (which has no ORDER BY) through a test run.
+    as_postgres "$PG_BIN/pg_ctl -D '$RUN_DIR/pg' -l '$RUN_DIR/pg.log' -w -o '-p $PG_PORT -k $RUN_DIR -c listen_addresses=127.0.0.1 -c autovacuum=off' start >/dev/null"
     as_postgres "$PG_BIN/createdb -h 127.0.0.1 -p $PG_PORT -U postgres hrms"
     dotnet "$ROOT/stubs/SqlServerStandIn/bin/Debug/net10.0/SqlServerStandIn.dll" "$SQL_PORT" \
         "Host=127.0.0.1;Port=$PG_PORT;Username=postgres;Database=hrms" "$ROOT/src/Database/HRMSSchema.sql" \

@@ -29,6 +29,11 @@ namespace HRMSEmailService
         static string  _eventLogTag = System.Configuration.ConfigurationSettings.AppSettings["EventLogTag"];
         // Use a System.Timers.Timer instead of a regular Windows Form timer.
         System.Timers.Timer timer = null;
+        // False while the service is stopped or paused, so a tick still running does not restart
+        // the timer.
+        bool polling = true;
+        // The MQ_IDs whose asynchronous send has not completed; a poll skips them.
+        readonly System.Collections.Generic.HashSet<string> sending = new System.Collections.Generic.HashSet<string>();
 
         /// <summary>
         /// Required designer variable.
@@ -66,6 +71,7 @@ namespace HRMSEmailService
         protected override void OnStart(string[] args)
         {
             // Enable the Timer;
+            polling = true;
             timer.AutoReset = true;
             timer.Enabled = true;
             timer.Start();
@@ -74,18 +80,21 @@ namespace HRMSEmailService
         protected override void OnStop()
         {
             // Disable the timer.
+            polling = false;
             timer.AutoReset = false;
             // OnStop disables the timer but does not wait for a tick already running, so a send
-            // pass may still finish after the stop.
+            // pass may still finish after the stop; that tick does not restart the timer.
             timer.Enabled = false;
         }
 
         protected override void OnPause()
         {
+            polling = false;
             timer.Stop();
         }
         protected override void OnContinue()
         {
+            polling = true;
             timer.Start();
         }
 
@@ -95,23 +104,27 @@ namespace HRMSEmailService
             // since System.Timers.Timer raises Elapsed on a thread-pool thread whether or not the
             // previous handler has finished.
             timer.Stop();
-           
-            SendAsyncEmail();
-            
-            if (System.Configuration.ConfigurationManager.AppSettings["PerformaceEmail"] != null)
+            try
             {
-                if (System.Configuration.ConfigurationManager.AppSettings["PerformaceEmail"].ToString() == "1")
-                {
+                SendAsyncEmail();
 
-                    PerformanceEmailGeneration();
-                
+                if (System.Configuration.ConfigurationManager.AppSettings["PerformaceEmail"] != null)
+                {
+                    if (System.Configuration.ConfigurationManager.AppSettings["PerformaceEmail"].ToString() == "1")
+                    {
+
+                        PerformanceEmailGeneration();
+
+                    }
                 }
             }
-
-            // The timer is restarted only when both steps return normally. An exception escaping
-            // SendAsyncEmail leaves the timer stopped, so no further polls happen until OnContinue
-            // or OnStart calls Start again.
-            timer.Start();
+            finally
+            {
+                // The timer is restarted even when a step throws (a failed Oracle read does), unless
+                // the service was stopped or paused meanwhile.
+                if (polling)
+                    timer.Start();
+            }
         }
         #region Email
         /// <summary>
@@ -317,7 +330,7 @@ namespace HRMSEmailService
 
             DataSet data = GetData();
 
-            if (emaildataSet != null)
+            if (emaildataSet != null && data.Tables.Count > 0)
             {
                 foreach (DataRow datarow in emaildataSet.Tables[0].Rows)
                 {
@@ -631,6 +644,7 @@ namespace HRMSEmailService
                 finally
                 {
                     if (dataCommand != null) ((IDisposable)dataCommand).Dispose();
+                    dataConnection.Dispose();
                 }
                     try
                     {
@@ -707,8 +721,14 @@ namespace HRMSEmailService
                 SqlConnection dataConnection = new SqlConnection(GetHRMSConnection());
                 SqlCommand dataCommand = new SqlCommand(sql, dataConnection);
                 dataCommand.Connection.Open();
-                rowsAffected = dataCommand.ExecuteNonQuery();
-                dataCommand.Connection.Close();
+                try
+                {
+                    rowsAffected = dataCommand.ExecuteNonQuery();
+                }
+                finally
+                {
+                    dataCommand.Connection.Close();
+                }
 
                 return rowsAffected;
             }
@@ -718,8 +738,14 @@ namespace HRMSEmailService
                 OdbcConnection dataConnection = new OdbcConnection(GetHRMSConnection());
                 OdbcCommand dataCommand = new OdbcCommand(sql, dataConnection);
                 dataCommand.Connection.Open();
-                rowsAffected = dataCommand.ExecuteNonQuery();
-                dataCommand.Connection.Close();
+                try
+                {
+                    rowsAffected = dataCommand.ExecuteNonQuery();
+                }
+                finally
+                {
+                    dataCommand.Connection.Close();
+                }
                 return rowsAffected;
             }
             else if ((dbName.ToUpper() == "ORACLE"))
@@ -728,8 +754,14 @@ namespace HRMSEmailService
                 OracleConnection dataConnection = new OracleConnection(GetHRMSConnection());
                 OracleCommand dataCommand = new OracleCommand(sql, dataConnection);
                 dataCommand.Connection.Open();
-                rowsAffected = dataCommand.ExecuteNonQuery();
-                dataCommand.Connection.Close();
+                try
+                {
+                    rowsAffected = dataCommand.ExecuteNonQuery();
+                }
+                finally
+                {
+                    dataCommand.Connection.Close();
+                }
                 return rowsAffected;
             }
             return rowsAffected;
@@ -744,7 +776,7 @@ namespace HRMSEmailService
         public bool IsEmail(string Email)
         {
             string emailPattern = @"[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?";
-            Regex emailregex = new Regex(emailPattern);
+            Regex emailregex = new Regex(emailPattern, RegexOptions.IgnoreCase);
             if (emailregex.IsMatch(Email))
                 return true;
             return false;
@@ -803,7 +835,8 @@ namespace HRMSEmailService
 
         /// <summary>
         /// This returns an empty DataSet with no tables when the read fails on SQL Server, and for
-        /// an engine other than SQL Server or Oracle. Callers that then index Tables[0] throw.
+        /// an engine other than SQL Server or Oracle. The send paths then leave the rows 'Pending';
+        /// SendEmail, which indexes Tables[0] before its loop, throws to its caller.
         /// </summary>
         private DataSet GetData()
         {
@@ -849,6 +882,7 @@ namespace HRMSEmailService
                 finally
                 {
                     if (dataCommand != null) ((IDisposable)dataCommand).Dispose();
+                    myConnection.Dispose();
                 }
             }
 
@@ -902,7 +936,9 @@ namespace HRMSEmailService
         /// <summary>
         /// The send is asynchronous. The status is written later in SendCompletedCallback, so this
         /// method returning does not mean the mail was sent. The row stays 'Pending' until the
-        /// callback runs, and a poll that comes before the callback can pick up the same row again.
+        /// callback has written its status, and until then its MQ_ID is in sending, so a poll does not
+        /// send it again.
+        /// The client and the message are disposed once the send has completed.
         /// </summary>
         private void ConfigureSMTP(string hostName, int portNumber, NetworkCredential nwkCredential, MailMessage message, bool isSSL, string sysId)
         {
@@ -923,11 +959,13 @@ namespace HRMSEmailService
             }
 
             smtpClient.SendCompleted += new SendCompletedEventHandler(SendCompletedCallback);
+            smtpClient.SendCompleted += delegate { message.Dispose(); smtpClient.Dispose(); };
 
             // The user state is "localpart|MQ_ID". The callback splits it at the first '|', so a
             // local part containing '|' would shift the MQ_ID.
             string userState = string.Format("{0}|{1}", message.To[0].User, sysId);
 
+            lock (sending) sending.Add(sysId);
             smtpClient.SendAsync(message, userState);
         }
 
@@ -963,6 +1001,7 @@ namespace HRMSEmailService
                 SplitArray = userState.Split('|');
                 int j = ExecuteQuery(string.Format("UPDATE ADMIN_MAILQUEUE SET MQ_STATUS='Sent' WHERE MQ_ID='{0}'", SplitArray[1].Replace("'", "''")));
             }
+            lock (sending) sending.Remove(mqId);
         }
 
 
@@ -973,9 +1012,13 @@ namespace HRMSEmailService
         public void SendAsyncEmail()
         {
 
-            // If the pending query returned null, the loop below is skipped. A null or empty
-            // configuration result throws inside the per-row try block and is written into each
-            // row's status.
+            // If the pending query or the configuration read failed, the loop below is skipped and
+            // the rows stay 'Pending'. An empty configuration table throws inside the per-row try
+            // block and is written into each row's status.
+            // The sends still running when the poll starts: their rows read 'Pending' until their
+            // callbacks have run, and are not sent again.
+            System.Collections.Generic.List<string> stillSending;
+            lock (sending) stillSending = new System.Collections.Generic.List<string>(sending);
             DataSet emailTable = GetTOPNRecords(); /// Gets top 10 pending records.
             DataSet hrmsEmailData = GetData(); /// Gets Email Settings Data
 
@@ -991,10 +1034,11 @@ namespace HRMSEmailService
                 }
             }
 
-            if (emailTable != null)
+            if (emailTable != null && hrmsEmailData.Tables.Count > 0)
             {
                 foreach (DataRow datarow in emailTable.Tables[0].Rows)
                 {
+                    if (stillSending.Contains(datarow["MQ_ID"].ToString())) continue;
                     #region
 
                     try
@@ -1214,7 +1258,7 @@ namespace HRMSEmailService
                             {
                                 result = 0;
                                 k = InsertPendingEmpQuery(dataRow["Asesee_Name"].ToString(), dataRow["Appraiser_Name"].ToString(), dataRow["PLN_TITLE"].ToString(), dataRow["AsmSchDt_DateScheduled"].ToString(), dataRow["AsmSchDt_DateScheduledEnd"].ToString(), dataRow["Appraiser_Email"].ToString());
-                                result = UPDATEFLAG(dataRow["AsmSch_CandidateId"].ToString(), dataRow["AsmSch_Id"].ToString(), dataRow["PLNSTG_ID"].ToString());
+                                if (k != 2) result = UPDATEFLAG(dataRow["AsmSch_CandidateId"].ToString(), dataRow["AsmSch_Id"].ToString(), dataRow["PLNSTG_ID"].ToString());
 
                             }
                             else if (_days > 1 && dataRow["ASMSTG_DATECOMPELETE"].ToString() == "" && (dataRow["Email_intimation_Auto"].ToString() == null || dataRow["Email_intimation_Auto"].ToString() == "") && dataRow["Asmstg_status"].ToString() != "Final")
@@ -1222,7 +1266,7 @@ namespace HRMSEmailService
 
                                 result = 0;
                                 k = InsertPendingEmpQueryGeneral(dataRow["Asesee_Name"].ToString(), dataRow["Appraiser_Name"].ToString(), dataRow["PLN_TITLE"].ToString(), dataRow["AsmSchDt_DateScheduled"].ToString(), dataRow["AsmSchDt_DateScheduledEnd"].ToString(), dataRow["Appraiser_Email"].ToString());
-                                result = UPDATEFLAG(dataRow["AsmSch_CandidateId"].ToString(), dataRow["AsmSch_Id"].ToString(), dataRow["PLNSTG_ID"].ToString());
+                                if (k != 2) result = UPDATEFLAG(dataRow["AsmSch_CandidateId"].ToString(), dataRow["AsmSch_Id"].ToString(), dataRow["PLNSTG_ID"].ToString());
                             }
                         }
                         else
@@ -1269,7 +1313,7 @@ namespace HRMSEmailService
                                             if (daysBetweenNextSchStartDateAndcurrentDate == "1" && (nextDataRow["Email_intimation_Auto"].ToString() == null || nextDataRow["Email_intimation_Auto"].ToString() == ""))
                                             {
                                                 k = InsertPendingEmpQuery(nextDataRow["Asesee_Name"].ToString(), nextDataRow["Appraiser_Name"].ToString(), nextDataRow["PLN_TITLE"].ToString(), nextDataRow["AsmSchDt_DateScheduled"].ToString(), nextDataRow["AsmSchDt_DateScheduledEnd"].ToString(), nextDataRow["Appraiser_Email"].ToString());
-                                                result = UPDATEFLAG(nextDataRow["AsmSch_CandidateId"].ToString(), nextDataRow["AsmSch_Id"].ToString(), nextDataRow["PLNSTG_ID"].ToString());
+                                                if (k != 2) result = UPDATEFLAG(nextDataRow["AsmSch_CandidateId"].ToString(), nextDataRow["AsmSch_Id"].ToString(), nextDataRow["PLNSTG_ID"].ToString());
                                             }
                                         }
                                         else if (currentRow["AsmSch_Id"].ToString() == previousDataRow["AsmSch_Id"].ToString() && currentRow["AsmSch_CandidateId"].ToString() == previousDataRow["AsmSch_CandidateId"].ToString() && currentRow["PLN_TITLE"].ToString() == previousDataRow["PLN_TITLE"].ToString())
@@ -1280,13 +1324,13 @@ namespace HRMSEmailService
                                             else if (previousDataRow["Asmstg_status"].ToString() == "Final")
                                             {
                                                 k = InsertPendingEmpQuery(dataRow["Asesee_Name"].ToString(), dataRow["Appraiser_Name"].ToString(), dataRow["PLN_TITLE"].ToString(), dataRow["AsmSchDt_DateScheduled"].ToString(), dataRow["AsmSchDt_DateScheduledEnd"].ToString(), dataRow["Appraiser_Email"].ToString());
-                                                result = UPDATEFLAG(dataRow["AsmSch_CandidateId"].ToString(), dataRow["AsmSch_Id"].ToString(), dataRow["PLNSTG_ID"].ToString());
+                                                if (k != 2) result = UPDATEFLAG(dataRow["AsmSch_CandidateId"].ToString(), dataRow["AsmSch_Id"].ToString(), dataRow["PLNSTG_ID"].ToString());
                                             }
                                         }
                                         else if ((currentRow["Email_intimation_Auto"].ToString() == "") && currentRow["Asmstg_status"].ToString() != "Final")
                                         {
                                             k = InsertPendingEmpQuery(dataRow["Asesee_Name"].ToString(), dataRow["Appraiser_Name"].ToString(), dataRow["PLN_TITLE"].ToString(), dataRow["AsmSchDt_DateScheduled"].ToString(), dataRow["AsmSchDt_DateScheduledEnd"].ToString(), dataRow["Appraiser_Email"].ToString());
-                                            result = UPDATEFLAG(dataRow["AsmSch_CandidateId"].ToString(), dataRow["AsmSch_Id"].ToString(), dataRow["PLNSTG_ID"].ToString());
+                                            if (k != 2) result = UPDATEFLAG(dataRow["AsmSch_CandidateId"].ToString(), dataRow["AsmSch_Id"].ToString(), dataRow["PLNSTG_ID"].ToString());
                                         }
                                     }
                                 }
@@ -1314,7 +1358,7 @@ namespace HRMSEmailService
                                             if ((nextDataRow["Email_intimation_Auto"].ToString() == null || nextDataRow["Email_intimation_Auto"].ToString() == "") && (currentRow["Asmstg_status"].ToString() == "Final") && currentRow["Asmstg_DATECOMPELETE"].ToString() != "")
                                             {
                                                 k = InsertPendingEmpQueryGeneral(nextDataRow["Asesee_Name"].ToString(), nextDataRow["Appraiser_Name"].ToString(), nextDataRow["PLN_TITLE"].ToString(), nextDataRow["AsmSchDt_DateScheduled"].ToString(), nextDataRow["AsmSchDt_DateScheduledEnd"].ToString(), nextDataRow["Appraiser_Email"].ToString());
-                                                result = UPDATEFLAG(nextDataRow["AsmSch_CandidateId"].ToString(), nextDataRow["AsmSch_Id"].ToString(), nextDataRow["PLNSTG_ID"].ToString());
+                                                if (k != 2) result = UPDATEFLAG(nextDataRow["AsmSch_CandidateId"].ToString(), nextDataRow["AsmSch_Id"].ToString(), nextDataRow["PLNSTG_ID"].ToString());
                                             }
                                         }
                                         else if (currentRow["AsmSch_Id"].ToString() == previousDataRow["AsmSch_Id"].ToString() 
@@ -1327,14 +1371,14 @@ namespace HRMSEmailService
                                             else if (previousDataRow["Asmstg_status"].ToString() == "Final")
                                             {
                                                 k = InsertPendingEmpQueryGeneral(dataRow["Asesee_Name"].ToString(), dataRow["Appraiser_Name"].ToString(), dataRow["PLN_TITLE"].ToString(), dataRow["AsmSchDt_DateScheduled"].ToString(), dataRow["AsmSchDt_DateScheduledEnd"].ToString(), dataRow["Appraiser_Email"].ToString());
-                                                result = UPDATEFLAG(dataRow["AsmSch_CandidateId"].ToString(), dataRow["AsmSch_Id"].ToString(), dataRow["PLNSTG_ID"].ToString());
+                                                if (k != 2) result = UPDATEFLAG(dataRow["AsmSch_CandidateId"].ToString(), dataRow["AsmSch_Id"].ToString(), dataRow["PLNSTG_ID"].ToString());
                                             }
                                         }
                                         else if ((currentRow["Email_intimation_Auto"].ToString() == "") 
                                             && currentRow["Asmstg_status"].ToString() != "Final")
                                         {
                                             k = InsertPendingEmpQueryGeneral(dataRow["Asesee_Name"].ToString(), dataRow["Appraiser_Name"].ToString(), dataRow["PLN_TITLE"].ToString(), dataRow["AsmSchDt_DateScheduled"].ToString(), dataRow["AsmSchDt_DateScheduledEnd"].ToString(), dataRow["Appraiser_Email"].ToString());
-                                            result = UPDATEFLAG(dataRow["AsmSch_CandidateId"].ToString(), dataRow["AsmSch_Id"].ToString(), dataRow["PLNSTG_ID"].ToString());
+                                            if (k != 2) result = UPDATEFLAG(dataRow["AsmSch_CandidateId"].ToString(), dataRow["AsmSch_Id"].ToString(), dataRow["PLNSTG_ID"].ToString());
                                         }
                                     }
                                 }
@@ -1348,12 +1392,13 @@ namespace HRMSEmailService
             {
                 if (System.Configuration.ConfigurationManager.AppSettings["FileCreateTag"] == "1")
                     CreatLogFile(ex.Message);
-                // The timer is re-enabled here because the tick handler restarts it only after
-                // this method returns. The tick handler also swallows nothing, so this keeps the
-                // service polling after an error.
-                timer.AutoReset = true;
-                timer.Enabled = true;
-                timer.Start();
+                // The timer is re-enabled here, unless the service was stopped or paused meanwhile.
+                if (polling)
+                {
+                    timer.AutoReset = true;
+                    timer.Enabled = true;
+                    timer.Start();
+                }
             }
 
 
@@ -1529,14 +1574,11 @@ namespace HRMSEmailService
                 #endregion
                 if (ConfigurationManager.AppSettings["HRMSDatabaseName"].ToString().ToUpper() == "ORACLE")
                 {
-                    // AND binds tighter than OR, so this condition is (all the earlier conditions
-                    // AND the flag IS NULL) OR the flag <> '1'. Rows whose flag is set to anything
-                    // but '1' are returned outside the module, company and period filters.
-                    sql += "and PRFM_ASMNTSCHDETAIL.Email_intimation_Auto is null or PRFM_ASMNTSCHDETAIL.Email_intimation_Auto <> '1' ";
+                    sql += "and (PRFM_ASMNTSCHDETAIL.Email_intimation_Auto is null or PRFM_ASMNTSCHDETAIL.Email_intimation_Auto <> '1') ";
                 }
                 else
                 {
-                    sql += "and PRFM_ASMNTSCHDETAIL.Email_intimation_Auto is null or PRFM_ASMNTSCHDETAIL.Email_intimation_Auto != '1' ";
+                    sql += "and (PRFM_ASMNTSCHDETAIL.Email_intimation_Auto is null or PRFM_ASMNTSCHDETAIL.Email_intimation_Auto != '1') ";
                 }
                 // GetHRMSDataSet returns null on failure. The Tables access then throws, the catch
                 // below logs it, and the method returns null.
@@ -1563,7 +1605,7 @@ namespace HRMSEmailService
         /// <summary>
         /// This queues the "one day left" reminder as a 'Pending' row, which a later poll sends.
         /// The names and dates are placed into the HTML without encoding. It returns the affected
-        /// row count, or 2 if the insert throws, so 2 cannot be told apart from two inserted rows.
+        /// row count, or 2 if the insert throws; the callers then leave the detail row unflagged.
         /// </summary>
         public int InsertPendingEmpQuery(string _Assesse, string _Assesor, string _FormTitle, string _SchStartDate, string _SchEndDate, string _AsseseEmail)
         {

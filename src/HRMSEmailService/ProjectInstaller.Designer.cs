@@ -126,7 +126,7 @@ namespace HRMSEmailService
             if (perfe == "1")
             {
                 string PerformaceEmail = settings["PerformaceEmail"]?.Value;
-                if (!string.IsNullOrEmpty(PerformaceEmail))
+                if (PerformaceEmail != null)
                 {
                     settings["PerformaceEmail"].Value = "1";
                 }
@@ -138,7 +138,7 @@ namespace HRMSEmailService
             else if (perfe == "2")
             {
                 string PerformaceEmail = settings["PerformaceEmail"]?.Value;
-                if (!string.IsNullOrEmpty(PerformaceEmail))
+                if (PerformaceEmail != null)
                 {
                     settings["PerformaceEmail"].Value = "0";
                 }
@@ -152,7 +152,7 @@ namespace HRMSEmailService
             else
             {
                 string PerformaceEmail = settings["PerformaceEmail"]?.Value;
-                if (!string.IsNullOrEmpty(PerformaceEmail))
+                if (PerformaceEmail != null)
                 {
                     config.AppSettings.Settings.Remove("PerformaceEmail");
                 }

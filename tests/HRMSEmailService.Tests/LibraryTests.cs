@@ -85,6 +85,17 @@ namespace HRMSEmailService.Tests
             Assert.Equal("Pending", queued["MQ_STATUS"]);
             Assert.Equal("Letter", queued["MQ_SUBJECT"]);
             Assert.Equal(letter, queued["MQ_BODY"]);
+
+            // Entity 2 has two key columns: the letter is stored under both of the candidate's values.
+            TestServers.Execute("INSERT INTO RPT_ENTITY (ENTITY_ID, ENTITY_NAME, ENTITY_TABLE) VALUES (2, 'Employee by code', 'SETUP_EMPLOYEE')");
+            TestServers.Execute("INSERT INTO RPT_ENTITYPROPERTY (ENTITY_ID, PROP_NAME, PROP_ISPK, PROP_ISFK) VALUES (2, 'EMP_ID', 1, 0), (2, 'EMP_CODE', 1, 0)");
+            TestServers.Execute("INSERT INTO RPT_TEMPLATE (TMPLT_ID, MODULE_ID, TMPLT_TITLE, TMPLT_ACTIVE, ENTITY_ID, TMPLT_DOCUMENT) VALUES (8, 4, 'Coded', 1, 2, 'Dear [[EMP_FIRSTNAME]]')");
+            DataTable coded = new DataTable();
+            coded.Columns.Add("ID");
+            coded.Columns.Add("EMP_CODE");
+            coded.Rows.Add("E2", "C2");
+            Assert.Equal(1, Letters.GenerateLetters(Wrap(new GenLettersSchema { ModuleId = 4, TemplateId = 8, dt = coded, ScheduleTable = "" })));
+            Assert.Equal(new object[] { "C2,E2", "Dear Gus" }, TestServers.Query("SELECT DOC_KEYVALUES, DOC_LETTER FROM RPT_DOCUMENT WHERE TMPLT_ID = 8").Rows.Cast<DataRow>().Single().ItemArray);
         }
 
         [Fact]

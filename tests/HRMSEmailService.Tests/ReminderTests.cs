@@ -84,13 +84,35 @@ namespace HRMSEmailService.Tests
         [Fact]
         public void TickQueuesTheOverdueMailForFirstAndLaterRowsPastAnEndWithATimeOfDay()
         {
-            // D1, first, is three days overdue; D2 ended yesterday at 09:00 (no mail); D3, a later
-            // row that is not final, is six days overdue; D4 has not ended and only closes the list.
+            // First D0 alone, of another module, overdue and with an empty flag: no mail.
             Setup();
-            Detail("D1", "S1", "ST1", 3, "A1");
-            Detail("D2", "S1", "ST2", 0.625, "A2");
-            Detail("D3", "S2", "ST1", 6, "A2");
-            Detail("D4", "S2", "ST2", -5, "A1");
+            TestServers.Execute("INSERT INTO PRFM_ASMNTSCHEDULE (ASMSCH_ID, ASMSCH_CANDIDATEID, MODULE_ID, PLN_ID, CPY_ID, ASMSCH_YEAR) VALUES ('S3', 'E2', '5', 'P1', '1', 2026)");
+            Detail("D0", "S3", "ST1", 3, "A1");
+            TestServers.Execute("UPDATE PRFM_ASMNTSCHDETAIL SET EMAIL_INTIMATION_AUTO = '' WHERE ASMSCHDT_ID = 'D0'");
+            Tick(new HRMSEmailService());
+            Assert.Empty(TestServers.Query("SELECT MQ_ID FROM ADMIN_MAILQUEUE").Rows);
+            TestServers.Execute("DELETE FROM PRFM_ASMNTSCHDETAIL; DELETE FROM PRFM_ASMNTSCHEDULE WHERE ASMSCH_ID = 'S3'");
+
+            // Then D1, first, is three days overdue; D2 ended yesterday at 09:00 (no mail); D3, a later
+            // row that is not final, is six days overdue; D4 has not ended and only closes the list.
+            // (PostgreSQL returns the rows in this order for these stages.)
+            Detail("D1", "S1", "ST2", 3, "A1");
+            Detail("D2", "S1", "ST1", 0.625, "A2");
+            Detail("D3", "S2", "ST2", 6, "A2");
+            Detail("D4", "S2", "ST1", -5, "A1");
+
+            // While the queue refuses the reminders, no detail row is flagged, so the next tick queues them.
+            TestServers.Execute("ALTER TABLE ADMIN_MAILQUEUE ADD CONSTRAINT NO_INTIMATION CHECK (MQ_SUBJECT <> 'Intimation')");
+            try
+            {
+                Tick(new HRMSEmailService());
+            }
+            finally
+            {
+                TestServers.Execute("ALTER TABLE ADMIN_MAILQUEUE DROP CONSTRAINT NO_INTIMATION");
+            }
+            Assert.Empty(TestServers.Query("SELECT MQ_ID FROM ADMIN_MAILQUEUE").Rows);
+            Assert.Equal(new[] { "", "", "", "" }, new[] { "D1", "D2", "D3", "D4" }.Select(Flag));
 
             Tick(new HRMSEmailService());
 

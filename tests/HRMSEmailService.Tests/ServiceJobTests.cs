@@ -53,11 +53,9 @@ namespace HRMSEmailService.Tests
                 try
                 {
                     Assert.True(TestServers.WaitFor(() => TestServers.Status("s2-a") == "Sent" && TestServers.Status("s2-b") == "Sent"));
-                    // Paused right after a tick: a tick that is still running restarts the timer.
                     Signal(service, "USR1");
                     Assert.Equal("Wrong Email Address", TestServers.Status("s2-bad"));
-                    // A poll before the send's callback may send a row again (see ConfigureSMTP).
-                    string alice = TestServers.Mails("To Alice " + marker).First();
+                    string alice = Assert.Single(TestServers.Mails("To Alice " + marker));
                     Assert.Contains("To: alice@example.com", alice);
                     Assert.Contains("<p>Dear <b>Alice</b></p>", alice);
                     Assert.NotEmpty(TestServers.Mails("To Bob " + marker));
@@ -101,7 +99,9 @@ namespace HRMSEmailService.Tests
         [Fact]
         public void InstallerWritesTheConnectionSettingsIntoTheConfig()
         {
-            string dir = InstallCopy("PerformaceEmail", null);
+            // An empty PerformaceEmail in the service's config counts as there: no /PerfEmail removes it.
+            string dir = InstallCopy("PerformaceEmail", "");
+            Assert.DoesNotContain("PerformaceEmail", Install(dir, "/DataSource=127.0.0.1,14330", "/InitialCatalog=hrms", "/UserID=sa", "/Password=pw", "/DatabaseType=1").ToString());
             XDocument sqlServer = Install(dir, "/DataSource=127.0.0.1,14330", "/InitialCatalog=hrms", "/UserID=sa", "/Password=pw", "/DatabaseType=1", "/PerfEmail=1");
             Assert.Equal("Data Source =127.0.0.1,14330;Initial Catalog=hrms; User ID =sa; Password =pw", Value(sqlServer, "name", "HRMSConnectionStringSqlServer", "connectionString"));
             Assert.Equal("SQLSERVER", Value(sqlServer, "key", "HRMSDatabaseName", "value"));

@@ -12,6 +12,7 @@ namespace HRMSEmailService.Tests
             HRMSEmailService service = new HRMSEmailService();
             Assert.True(service.IsEmail("alice@example.com"));
             Assert.True(service.IsEmail("first.last+tag@mail.example.org"));
+            Assert.True(service.IsEmail("Dan@Example.COM"));
             Assert.False(service.IsEmail("not-an-address"));
             Assert.False(service.IsEmail("alice@example"));
             Assert.False(service.IsEmail("@example.com"));
@@ -26,6 +27,22 @@ namespace HRMSEmailService.Tests
             Assert.Equal("Page Name :: Page.cs" + nl + "NameSpace :: Name.Space" + nl + "Method Name :: Method" + nl + "Message :: text" + nl,
                 helper.compileCompleteMessage());
             Assert.Equal(-1, helper.createEventLogForError((Exception)null));
+        }
+
+        [Fact]
+        public void SendAsyncEmailSendsARowOnceWhenThePollComesBeforeTheSendCompletes()
+        {
+            TestServers.Reset();
+            string marker = Guid.NewGuid().ToString("N");
+            TestServers.Queue("once", "alice@example.com", "Once " + marker, "<p>x</p>");
+            HRMSEmailService service = new HRMSEmailService();
+
+            service.SendAsyncEmail();
+            service.SendAsyncEmail();
+
+            Assert.True(TestServers.WaitFor(() => TestServers.Status("once") == "Sent"));
+            System.Threading.Thread.Sleep(1000);
+            Assert.Single(TestServers.Mails("Once " + marker));
         }
 
         [Fact]

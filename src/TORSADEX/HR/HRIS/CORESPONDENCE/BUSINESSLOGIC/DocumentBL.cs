@@ -23,18 +23,11 @@ namespace TORSADEX.HR.HRIS.CORESPONDENCE.BUSINESSLOGIC
                 throw new ArgumentException("There is no template " + _TemplateId + " in module " + _ModuleId + ".");
             }
 
-            // With several key columns, each dtProperties row holds one filled value.
+            // dtProperties holds one row: the candidate's value of each key column.
             Dictionary<String, String> keys = new Dictionary<String, String>();
             foreach (DataColumn column in _dtProperties.Columns)
             {
-                foreach (DataRow row in _dtProperties.Rows)
-                {
-                    if (row[column] != DBNull.Value && row[column].ToString() != "")
-                    {
-                        keys[column.ColumnName] = row[column].ToString();
-                        break;
-                    }
-                }
+                keys[column.ColumnName] = _dtProperties.Rows[0][column].ToString();
             }
             DataRow entityRow = data.GetEntityRow(_EntityId, keys);
 

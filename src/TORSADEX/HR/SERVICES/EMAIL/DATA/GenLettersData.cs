@@ -112,12 +112,10 @@ namespace TORSADEX.HR.SERVICES.EMAIL.DATA
                     //MAKING IT GENERIC WOULD BE A DIFFICULT TASK
                     dtCandidates.Columns[0].ColumnName = "EMP_ID";
 
-                    //4.2 building the dtProperties rows
+                    //4.2 building the dtProperties row: one row holding all the candidate's key values
+                    dtProperties.Rows.Add(dtProperties.NewRow());
                     for (j = 0; j <= _PropertyNames.Count - 1; j++)
                     {
-                        // A row is added for each key column, so with two keys a candidate yields
-                        // two rows each holding one filled value.
-                        dtProperties.Rows.Add(dtProperties.NewRow());
                         dtProperties.Rows[dtProperties.Rows.Count - 1][_PropertyNames[j]] = dtCandidates.Rows[i][_PropertyNames[j]];
                     }
 
