@@ -47,22 +47,22 @@ namespace HRMSEmailService
 
             // A missing servicepollinterval key throws here, in the constructor, before any
             // fallback applies. A value that cannot be converted keeps the 10000 ms default.
-            string poolInterval = ConfigurationManager.AppSettings["servicepollinterval"].ToString();
+            string pollInterval = ConfigurationManager.AppSettings["servicepollinterval"].ToString();
 
-            double _poolInterval = 10000;
+            double _pollInterval = 10000;
 
             try
             {
-                _poolInterval = Convert.ToDouble(poolInterval);
+                _pollInterval = Convert.ToDouble(pollInterval);
             }
             catch (Exception)
             {
 
             }
 
-            // Tell the Timer to raise the Elapsed event every poolInterval Milliseconds.
-            // The servicepollinter is read from the configuration file.
-            timer = new System.Timers.Timer(_poolInterval);
+            // Tell the Timer to raise the Elapsed event every pollInterval Milliseconds.
+            // The servicepollinterval is read from the configuration file.
+            timer = new System.Timers.Timer(_pollInterval);
             timer.Elapsed += new ElapsedEventHandler(this.ServiceTimer_Tick);
             // The timer starts in the constructor, so polling can begin before OnStart runs.
             timer.Start();
@@ -154,11 +154,10 @@ namespace HRMSEmailService
                 connectionStringName = connectionString.Name;
 
             }
-            string connString = connectionString.Name;
 
             // The test looks at the setting's name, so a SQL Server entry is never mistaken for
             // Oracle because of text in its connection string.
-            if (connString.Contains("ORACLE"))
+            if (connectionStringName.Contains("ORACLE"))
                 return "ORACLE";
             else
                 return "SQLSERVER";
@@ -214,7 +213,6 @@ namespace HRMSEmailService
                         string userDisplayName = data.Tables[0].Rows[0]["DISPLAY_NAME"].ToString();
                         string toEmail = datarow["MQ_Recipient"].ToString();
                         string subject = datarow["MQ_Subject"].ToString();
-                        string emaiBody = msg;
                         string port = data.Tables[0].Rows[0]["PORT"].ToString();
                         string isSSL = data.Tables[0].Rows[0]["ENABLE_SSL"].ToString();
                         string userName = data.Tables[0].Rows[0]["USER_NAME"].ToString();
@@ -282,14 +280,12 @@ namespace HRMSEmailService
                     {
 
 
-                        String innerMessage = "No inner exception";
-                        String strStackTrace = "";
-                        strStackTrace = ex.StackTrace.ToString();
+                        String strStackTrace = ex.StackTrace;
                         // On failure the status column holds the message, the base exception and
                         // the stack trace in place of 'Pending', so the row drops out of the queue
                         // permanently. The stack trace can be long enough to exceed the column
                         // width, and ExecuteQuery then returns 0, leaving the row 'Pending'.
-                        int l = ExecuteQuery("UPDATE ADMIN_MAILQUEUE SET MQ_STATUS='" + ex.Message.ToString().Replace("'", "''") + " ---InnerException:  " + ex.GetBaseException().Message.Replace("'", "''") + " ---StackTrace:" + strStackTrace.Replace("'", "''") + "' WHERE MQ_ID='" + datarow["MQ_ID"].ToString().Replace("'", "''") + "' ");
+                        int l = ExecuteQuery("UPDATE ADMIN_MAILQUEUE SET MQ_STATUS='" + ex.Message.Replace("'", "''") + " ---InnerException:  " + ex.GetBaseException().Message.Replace("'", "''") + " ---StackTrace:" + strStackTrace.Replace("'", "''") + "' WHERE MQ_ID='" + datarow["MQ_ID"].ToString().Replace("'", "''") + "' ");
                     }
                 }
                 serv.Dispose();
@@ -344,7 +340,6 @@ namespace HRMSEmailService
                         string userDisplayName = data.Tables[0].Rows[0]["DISPLAY_NAME"].ToString();
                         string toEmail = datarow["MQ_Recipient"].ToString();
                         string subject = datarow["MQ_Subject"].ToString();
-                        string emaiBody = msg;
                         if (IsEmail(datarow["MQ_Recipient"].ToString()))
                         {
                             Microsoft.Exchange.WebServices.Data.ExchangeService service = new Microsoft.Exchange.WebServices.Data.ExchangeService();
@@ -371,7 +366,7 @@ namespace HRMSEmailService
                     {
                         // Unlike SendEmail, the failure status holds the message and the full
                         // inner exception text, with no stack trace.
-                        int l = ExecuteQuery("UPDATE ADMIN_MAILQUEUE SET MQ_STATUS='" + ex.Message.ToString().Replace("'", "''") + " - " + (ex.InnerException != null ? ex.InnerException.ToString().Replace("'", "''") : string.Empty) + "' WHERE MQ_ID='" + datarow["MQ_ID"].ToString().Replace("'", "''") + "' ");
+                        int l = ExecuteQuery("UPDATE ADMIN_MAILQUEUE SET MQ_STATUS='" + ex.Message.Replace("'", "''") + " - " + (ex.InnerException != null ? ex.InnerException.ToString().Replace("'", "''") : string.Empty) + "' WHERE MQ_ID='" + datarow["MQ_ID"].ToString().Replace("'", "''") + "' ");
                     }
                 }
             }
@@ -512,7 +507,7 @@ namespace HRMSEmailService
             string sql = string.Empty;
             string dbName = DBName();
             
-            DataSet dataSetT = new DataSet();
+            DataSet dataSet = new DataSet();
 
                if (_eventLogTag == "1")
             {
@@ -567,10 +562,10 @@ namespace HRMSEmailService
                 try
                 {
                     
-                    dataAdapter.Fill(dataSetT);
+                    dataAdapter.Fill(dataSet);
                     
                     // Return the DataSet object with one DataTable object.
-                    return dataSetT;
+                    return dataSet;
                 }
                 catch (Exception ex)
                 {
@@ -591,7 +586,7 @@ namespace HRMSEmailService
                 _eventLog.Dispose();
                 _eventLog = null;
             }
-                    dataSetT = null;
+                    dataSet = null;
                 }
             }
             else if ((dbName.ToUpper() == "MYSQL"))
@@ -608,13 +603,13 @@ namespace HRMSEmailService
                 try
                 {
 
-                    dataAdapter.Fill(dataSetT);
+                    dataAdapter.Fill(dataSet);
                     // Return the DataSet object with one DataTable object.
-                    return dataSetT;
+                    return dataSet;
                 }
                 catch (Exception)
                 {
-                    dataSetT = null;
+                    dataSet = null;
                 }
 
 
@@ -636,23 +631,23 @@ namespace HRMSEmailService
                     // caller, unlike the other engines, which return null.
                     dataConnection.Open();
                     OracleDataAdapter da = new OracleDataAdapter(dataCommand);
-                    da.Fill(dataSetT);
+                    da.Fill(dataSet);
                     dataCommand.Connection.Close();
                     
 
                 }
                 finally
                 {
-                    if (dataCommand != null) ((IDisposable)dataCommand).Dispose();
+                    if (dataCommand != null) dataCommand.Dispose();
                     dataConnection.Dispose();
                 }
                     try
                     {
-                        return dataSetT;
+                        return dataSet;
                     }
                     catch (Exception)
                     {
-                        dataSetT = null;
+                        dataSet = null;
                     }
                
             }
@@ -672,13 +667,13 @@ namespace HRMSEmailService
                 try
                 {
 
-                    dataAdapter.Fill(dataSetT);
+                    dataAdapter.Fill(dataSet);
                     // Return the DataSet object with one DataTable object.
-                    return dataSetT;
+                    return dataSet;
                 }
                 catch (Exception)
                 {
-                    dataSetT = null;
+                    dataSet = null;
                 }
 
             }
@@ -692,12 +687,9 @@ namespace HRMSEmailService
         /// <returns></returns>
         public int ExecuteQuery(string query)
         {
-            int returnRow = 0;
-
             try
             {
-                returnRow = InsertUpdateDeleteInHRMSDataTable(query);
-                return returnRow;
+                return InsertUpdateDeleteInHRMSDataTable(query);
             }
             catch (Exception)
             {
@@ -717,7 +709,6 @@ namespace HRMSEmailService
             int rowsAffected = 0;
             if ((dbName.ToUpper() == "SQLSERVER"))
             {
-                SqlDataAdapter dataAdapter = new SqlDataAdapter();
                 SqlConnection dataConnection = new SqlConnection(GetHRMSConnection());
                 SqlCommand dataCommand = new SqlCommand(sql, dataConnection);
                 dataCommand.Connection.Open();
@@ -734,7 +725,6 @@ namespace HRMSEmailService
             }
             else if ((dbName.ToUpper() == "MYSQL"))
             {
-                OdbcDataAdapter dataAdapter = new OdbcDataAdapter();
                 OdbcConnection dataConnection = new OdbcConnection(GetHRMSConnection());
                 OdbcCommand dataCommand = new OdbcCommand(sql, dataConnection);
                 dataCommand.Connection.Open();
@@ -750,7 +740,6 @@ namespace HRMSEmailService
             }
             else if ((dbName.ToUpper() == "ORACLE"))
             {
-                OracleDataAdapter dataAdapter = new OracleDataAdapter();
                 OracleConnection dataConnection = new OracleConnection(GetHRMSConnection());
                 OracleCommand dataCommand = new OracleCommand(sql, dataConnection);
                 dataCommand.Connection.Open();
@@ -786,8 +775,8 @@ namespace HRMSEmailService
         /// <summary>
         /// To Create LogFile for Data
         /// </summary>
-        /// <param name="ex"></param>
-        private void CreatHRMSErrorLogFile(string ex)
+        /// <param name="logText"></param>
+        private void CreatHRMSErrorLogFile(string logText)
         {
 
             StreamWriter sw = null;
@@ -795,7 +784,7 @@ namespace HRMSEmailService
             try
             {
                 sw = new StreamWriter(System.AppDomain.CurrentDomain.BaseDirectory + "\\LogFile.txt", true);
-                sw.WriteLine(DateTime.Now.ToString() + ": " + ex);
+                sw.WriteLine(DateTime.Now.ToString() + ": " + logText);
                 sw.Flush();
                 sw.Close();
             }
@@ -881,7 +870,7 @@ namespace HRMSEmailService
                 }
                 finally
                 {
-                    if (dataCommand != null) ((IDisposable)dataCommand).Dispose();
+                    if (dataCommand != null) dataCommand.Dispose();
                     myConnection.Dispose();
                 }
             }
@@ -995,10 +984,9 @@ namespace HRMSEmailService
             }
             else
             {
-                string[] SplitArray = new string[2];
                 // Split('|') produces more than two parts if the local part contains '|', and then
                 // index 1 is not the MQ_ID.
-                SplitArray = userState.Split('|');
+                string[] SplitArray = userState.Split('|');
                 int j = ExecuteQuery(string.Format("UPDATE ADMIN_MAILQUEUE SET MQ_STATUS='Sent' WHERE MQ_ID='{0}'", SplitArray[1].Replace("'", "''")));
             }
             lock (sending) sending.Remove(mqId);
@@ -1052,7 +1040,6 @@ namespace HRMSEmailService
                         string userDisplayName = hrmsEmailData.Tables[0].Rows[0]["DISPLAY_NAME"].ToString();
                         string toEmail = datarow["MQ_Recipient"].ToString();
                         string subject = datarow["MQ_Subject"].ToString();
-                        string emaiBody = msg;
                         string serverName = hrmsEmailData.Tables[0].Rows[0]["SMTP_SERVER"].ToString();
                         string port = hrmsEmailData.Tables[0].Rows[0]["PORT"].ToString();
                         string isSSL = hrmsEmailData.Tables[0].Rows[0]["ENABLE_SSL"].ToString();
@@ -1077,7 +1064,7 @@ namespace HRMSEmailService
                             // that is not numeric makes int.Parse throw, and that failure is
                             // recorded as the row's status.
                             ConfigureSMTP(serverName, int.Parse(port), ConfigureNetworkCredntials(domainName, userName,
-                                userPassword), objMessage, ((isSSL.ToLower().Equals("1")) ? true : false), datarow["MQ_ID"].ToString());
+                                userPassword), objMessage, isSSL == "1", datarow["MQ_ID"].ToString());
                         }
                         else
                         {
@@ -1089,7 +1076,7 @@ namespace HRMSEmailService
                     {
                         // An exception thrown before SendAsync starts replaces 'Pending' with the
                         // error text, so that row is not retried.
-                        int l = ExecuteQuery("UPDATE ADMIN_MAILQUEUE SET MQ_STATUS='" + ex.Message.ToString().Replace("'", "''") + " - " + (ex.InnerException != null ? ex.InnerException.ToString().Replace("'", "''") : string.Empty) + "' WHERE MQ_ID='" + datarow["MQ_ID"].ToString().Replace("'", "''") + "' ");
+                        int l = ExecuteQuery("UPDATE ADMIN_MAILQUEUE SET MQ_STATUS='" + ex.Message.Replace("'", "''") + " - " + (ex.InnerException != null ? ex.InnerException.ToString().Replace("'", "''") : string.Empty) + "' WHERE MQ_ID='" + datarow["MQ_ID"].ToString().Replace("'", "''") + "' ");
                     }
 
                     #endregion
@@ -1101,8 +1088,8 @@ namespace HRMSEmailService
         /// <summary>
         /// if file size is grater than allowed size create new ,else  append bottom
         /// </summary>
-        /// <param name="ex"></param>
-        private void CreatLogFile(string ex)
+        /// <param name="logText"></param>
+        private void CreatLogFile(string logText)
         {
             try
             {
@@ -1117,22 +1104,22 @@ namespace HRMSEmailService
 
                     if (f.Length < long.Parse(System.Configuration.ConfigurationManager.AppSettings["FileMaxSize"]))
                     {
-                        AppendLogFile(fileName, ex);
+                        AppendLogFile(fileName, logText);
                     }
                     else
                     {
-                        CreateNewLogFile(fileName, ex);
+                        CreateNewLogFile(fileName, logText);
 
                     }
                 }
                 else
                 {
-                    CreateNewLogFile(fileName, ex);
+                    CreateNewLogFile(fileName, logText);
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                MakeEntryInEventLog(default(int?), "CreatLogFile", string.Format("Error at creating File : {0}", ex1.Message));
+                MakeEntryInEventLog(default(int?), "CreatLogFile", string.Format("Error at creating File : {0}", ex.Message));
             }
         }
 
@@ -1168,17 +1155,17 @@ namespace HRMSEmailService
             _eventLog.PageName = "EmailService.cs";
             _eventLog.NameSpace = "TORSADEX.EventLogHelper.Program";
             _eventLog.MethodName = methodName;
-            string message1 = string.Empty;
+            string entryMessage = string.Empty;
 
             if (recordsCount != null)
             {
                 if (recordsCount != null)
-                    message1 = string.Format("Select Top 10 rows --> received : {0}", recordsCount.Value);
-                else message1 = "Select Top 10 rows --> Dataset is null in case of getting 10 records from table cause error.";
+                    entryMessage = string.Format("Select Top 10 rows --> received : {0}", recordsCount.Value);
+                else entryMessage = "Select Top 10 rows --> Dataset is null in case of getting 10 records from table cause error.";
             }
-            else message1 = message;
+            else entryMessage = message;
             
-            _eventLog.Message = message1;
+            _eventLog.Message = entryMessage;
             _eventLog.createEventLogForInformation();
             _eventLog.Dispose();
             _eventLog = null;
@@ -1201,8 +1188,8 @@ namespace HRMSEmailService
             string days;
             int _days;
 
-            DateTime _nowNext;
-            DateTime _EndedNext;
+            DateTime _yesterday;
+            DateTime _todayNext;
             string daysBetweenNextSchStartDateAndcurrentDate;
 
             // Any exception in this block is caught below, and the catch restarts the timer, so
@@ -1235,15 +1222,15 @@ namespace HRMSEmailService
                         // DateTime.Parse uses the current culture. The schedule end column arrives
                         // as 'dd/Mon/yyyy' text from Oracle or as a DateTime from SQL Server, so
                         // parsing depends on the service account's regional settings.
-                        DateTime _now = DateTime.Parse(_SchEndDate);
-                        DateTime _Ended = DateTime.Parse(currentDate);
+                        DateTime _schEnd = DateTime.Parse(_SchEndDate);
+                        DateTime _today = DateTime.Parse(currentDate);
                         // This value is (today at midnight minus the scheduled end) in days. An
                         // end of 10 Mar checked on 11 Mar gives "1". An end time with a
                         // time-of-day part gives a fraction such as "0.5", which never equals "1".
-                        days = (_Ended - _now).TotalDays.ToString();
+                        days = (_today - _schEnd).TotalDays.ToString();
                         // Convert.ToInt32 rounds the days to the nearest integer, so _days > 1
                         // means about two days or more past the scheduled end.
-                        _days = Convert.ToInt32((_Ended - _now).TotalDays);
+                        _days = Convert.ToInt32((_today - _schEnd).TotalDays);
 
                         // The first row has no previous row, so it is handled without the
                         // neighbour comparisons that the other branch makes with data.Rows[index -
@@ -1306,9 +1293,9 @@ namespace HRMSEmailService
                                             currentDateCurrentRow = currentDateCurrentRow.AddDays(-1);
                                             string _currentDateCurrentRow = currentDateCurrentRow.ToString();
 
-                                            _nowNext = DateTime.Parse(_currentDateCurrentRow);
-                                            _EndedNext = DateTime.Parse(currentDate);
-                                            daysBetweenNextSchStartDateAndcurrentDate = (_EndedNext - _nowNext).TotalDays.ToString();
+                                            _yesterday = DateTime.Parse(_currentDateCurrentRow);
+                                            _todayNext = DateTime.Parse(currentDate);
+                                            daysBetweenNextSchStartDateAndcurrentDate = (_todayNext - _yesterday).TotalDays.ToString();
 
                                             if (daysBetweenNextSchStartDateAndcurrentDate == "1" && (nextDataRow["Email_intimation_Auto"].ToString() == null || nextDataRow["Email_intimation_Auto"].ToString() == ""))
                                             {
@@ -1582,11 +1569,11 @@ namespace HRMSEmailService
                 }
                 // GetHRMSDataSet returns null on failure. The Tables access then throws, the catch
                 // below logs it, and the method returns null.
-                DataSet dataSetT = GetHRMSDataSet(sql);
+                DataSet dataSet = GetHRMSDataSet(sql);
 
-                if (dataSetT.Tables[0].Rows.Count > 0)
+                if (dataSet.Tables[0].Rows.Count > 0)
                 {
-                    return dataSetT;
+                    return dataSet;
                 }
                 else
                 {
@@ -1607,9 +1594,8 @@ namespace HRMSEmailService
         /// The names and dates are placed into the HTML without encoding. It returns the affected
         /// row count, or 2 if the insert throws; the callers then leave the detail row unflagged.
         /// </summary>
-        public int InsertPendingEmpQuery(string _Assesse, string _Assesor, string _FormTitle, string _SchStartDate, string _SchEndDate, string _AsseseEmail)
+        public int InsertPendingEmpQuery(string _Assesse, string _Assesor, string _FormTitle, string _SchStartDate, string _SchEndDate, string _AssesorEmail)
         {
-            int j = 0;
             string mailfrom = string.Empty;
             string emailstr = string.Empty;
 
@@ -1637,7 +1623,7 @@ namespace HRMSEmailService
             emailstr += " <td style='color: black;font: 10.5pt Calibri; border: 1px solid black;'>" + _FormTitle + "</td>";
             emailstr += " <td style='color: black;font: 10.5pt Calibri; border: 1px solid black;'> " + _SchStartDate + "</td>";
             emailstr += " <td style='color: black;font: 10.5pt Calibri; border: 1px solid black;'> " + _SchEndDate + "</td>";
-            emailstr += " <td style='color: black;font: 10.5pt Calibri; border: 1px solid black;'>" + _AsseseEmail + "</td></tr>";
+            emailstr += " <td style='color: black;font: 10.5pt Calibri; border: 1px solid black;'>" + _AssesorEmail + "</td></tr>";
             emailstr += " </table>";
             emailstr += " <table style=width: 100%>";
             emailstr += " <tr><td ><br></td></tr>";
@@ -1666,7 +1652,7 @@ namespace HRMSEmailService
             sql = sql + " '" + System.DateTime.Now.ToString("dd/MMM/yyyy") + "'," ;
             sql = sql + " 'Pending',";
             sql = sql + " '" + (mailfrom ?? string.Empty).Replace("'", "''") + "',";
-            sql = sql + " '" + (_AsseseEmail ?? string.Empty).Replace("'", "''") + "',";
+            sql = sql + " '" + (_AssesorEmail ?? string.Empty).Replace("'", "''") + "',";
             sql = sql + " 'Intimation',";
             sql = sql + " '1',";
             sql = sql + " ' '," ;
@@ -1682,8 +1668,7 @@ namespace HRMSEmailService
 
             try
             {
-                j = InsertUpdateDeleteInHRMSDataTable(sql);
-                return j;
+                return InsertUpdateDeleteInHRMSDataTable(sql);
             }
             catch (Exception)
             {
@@ -1696,9 +1681,8 @@ namespace HRMSEmailService
         /// This is the same as InsertPendingEmpQuery except that the body says the schedule end
         /// date has already passed.
         /// </summary>
-        public int InsertPendingEmpQueryGeneral(string _Assesse, string _Assesor, string _FormTitle, string _SchStartDate, string _SchEndDate, string _AsseseEmail)
+        public int InsertPendingEmpQueryGeneral(string _Assesse, string _Assesor, string _FormTitle, string _SchStartDate, string _SchEndDate, string _AssesorEmail)
         {
-            int j = 0;
             string mailfrom = string.Empty;
             string emailstr = string.Empty;
 
@@ -1726,7 +1710,7 @@ namespace HRMSEmailService
             emailstr += " <td style='color: black;font: 10.5pt Calibri; border: 1px solid black;'>" + _FormTitle + "</td>";
             emailstr += " <td style='color: black;font: 10.5pt Calibri; border: 1px solid black;'> " + _SchStartDate + "</td>";
             emailstr += " <td style='color: black;font: 10.5pt Calibri; border: 1px solid black;'> " + _SchEndDate + "</td>";
-            emailstr += " <td style='color: black;font: 10.5pt Calibri; border: 1px solid black;'>" + _AsseseEmail + "</td></tr>";
+            emailstr += " <td style='color: black;font: 10.5pt Calibri; border: 1px solid black;'>" + _AssesorEmail + "</td></tr>";
             emailstr += " </table>";
             emailstr += " <table style=width: 100%>";
             emailstr += " <tr><td ><br></td></tr>";
@@ -1751,7 +1735,7 @@ namespace HRMSEmailService
             sql = sql + " '" + System.DateTime.Now.ToString("dd/MMM/yyyy") + "'," ;
             sql = sql + " 'Pending',";
             sql = sql + " '" + (mailfrom ?? string.Empty).Replace("'", "''") + "',";
-            sql = sql + " '" + (_AsseseEmail ?? string.Empty).Replace("'", "''") + "',";
+            sql = sql + " '" + (_AssesorEmail ?? string.Empty).Replace("'", "''") + "',";
             sql = sql + " 'Intimation',";
             sql = sql + " '1',";
             sql = sql + " ' '," ;
@@ -1767,8 +1751,7 @@ namespace HRMSEmailService
 
             try
             {
-                j = InsertUpdateDeleteInHRMSDataTable(sql);
-                return j;
+                return InsertUpdateDeleteInHRMSDataTable(sql);
             }
             catch (Exception)
             {
@@ -1782,14 +1765,12 @@ namespace HRMSEmailService
         /// the schedule and stage ids; the first argument is not used. It returns 2 on failure, and
         /// the mail already queued stays queued.
         /// </summary>
-        public int UPDATEFLAG(string _Assesse, string _Frmid, string _plnstgId)
+        public int UPDATEFLAG(string _CandidateId, string _SchId, string _plnstgId)
         {
-            int result;
-            string sql = "update PRFM_ASMNTSCHDETAIL set Email_intimation_Auto='1' where  Asmsch_ID='" + (_Frmid ?? string.Empty).Replace("'", "''") + "' and PLNSTG_ID='" + (_plnstgId ?? string.Empty).Replace("'", "''") + "'";
+            string sql = "update PRFM_ASMNTSCHDETAIL set Email_intimation_Auto='1' where  Asmsch_ID='" + (_SchId ?? string.Empty).Replace("'", "''") + "' and PLNSTG_ID='" + (_plnstgId ?? string.Empty).Replace("'", "''") + "'";
             try
             {
-                result = InsertUpdateDeleteInHRMSDataTable(sql);
-                return result;
+                return InsertUpdateDeleteInHRMSDataTable(sql);
             }
             catch (Exception ex)
             {
