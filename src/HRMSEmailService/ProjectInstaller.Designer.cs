@@ -70,10 +70,10 @@ namespace HRMSEmailService
         protected override void OnAfterInstall(System.Collections.IDictionary savedState)
         {
             
-            string connectionString = "Data Source =" + Context.Parameters["DataSource"]; ;
+            string connectionString = "Data Source =" + Context.Parameters["DataSource"];
             string InitialCatalog = string.Empty;
             string persistSecurityInfo = string.Empty;
-            string dbType = Context.Parameters["DatabaseType"]; ;
+            string dbType = Context.Parameters["DatabaseType"];
 
             //1 for sql,2 for Oracle
             if (dbType == "1")
@@ -98,12 +98,8 @@ namespace HRMSEmailService
             
             System.Configuration.ConnectionStringSettings connString = null;
 
-            string str = "";
-            if (str != null)
-            {
-                config.ConnectionStrings.ConnectionStrings.Remove("HRMSConnectionStringSqlServer");
-                config.ConnectionStrings.ConnectionStrings.Remove("HRMSConnectionStringORACLE");
-            }
+            config.ConnectionStrings.ConnectionStrings.Remove("HRMSConnectionStringSqlServer");
+            config.ConnectionStrings.ConnectionStrings.Remove("HRMSConnectionStringORACLE");
             KeyValueConfigurationCollection settings = config.AppSettings.Settings;
             //1 for sql,2 for Oracle
             if (dbType == "1")
@@ -122,8 +118,8 @@ namespace HRMSEmailService
                 settings["HRMSDatabaseName"].Value = "";
             }
 
-            string perfe = Context.Parameters["PerfEmail"];
-            if (perfe == "1")
+            string perfEmail = Context.Parameters["PerfEmail"];
+            if (perfEmail == "1")
             {
                 string PerformaceEmail = settings["PerformaceEmail"]?.Value;
                 if (PerformaceEmail != null)
@@ -135,7 +131,7 @@ namespace HRMSEmailService
                     config.AppSettings.Settings.Add("PerformaceEmail", "1");
                 }
             }
-            else if (perfe == "2")
+            else if (perfEmail == "2")
             {
                 string PerformaceEmail = settings["PerformaceEmail"]?.Value;
                 if (PerformaceEmail != null)
