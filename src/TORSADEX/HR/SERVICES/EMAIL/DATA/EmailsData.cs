@@ -64,31 +64,31 @@ namespace TORSADEX.HR.SERVICES.EMAIL.DATA
         /// </summary>
         public int GenerateEmails(IEnvelope _Envelope)
         {
-            IBLOperations adminmai = ADMIN.BUSINESSLOGIC.AdminBLFactory.GetAdminMailQueue();
+            IBLOperations adminMailQueue = ADMIN.BUSINESSLOGIC.AdminBLFactory.GetAdminMailQueue();
             EmailsSchema Obj = _Envelope.GetMaster() as EmailsSchema;
-            AdminMailQueueSchema AdminMaiObj = new AdminMailQueueSchema();
+            AdminMailQueueSchema AdminMailQueueObj = new AdminMailQueueSchema();
             DataSet ds = new DataSet();
-            DataSet dstemp = new DataSet();
+            DataSet dsdocuments = new DataSet();
             DataView dvfilter = new DataView();
             IEnvelope envMaster = new Envelope();
             String lvRecipentId;
-            String lvCase, lvsenderids;
+            String lvCase, lvrecipientids;
             int lvtemplateId ;
             String lvDocKeyValue;
             string exceptionMessage ;
             String Recipent = "";
             String Subject = "";
             String Letter = "";
-            int lvIndex,lvstatus,inscount = 0; 
+            int lvIndex,lvdocindex,inscount = 0; 
 
             lvCase = Obj.Case;
-            lvsenderids = Obj.RecipientIds;
+            lvrecipientids = Obj.RecipientIds;
             Subject = Obj.Subject;
             lvtemplateId = Obj.TemplateId;
             lvDocKeyValue = Obj.DocKeyValue;
 
             // Blank case or recipient list stops here, before any database lookup.
-            if((lvCase == null) || (lvCase.Trim() == "") || (lvsenderids == null) || (lvsenderids.Trim() == ""))
+            if((lvCase == null) || (lvCase.Trim() == "") || (lvrecipientids == null) || (lvrecipientids.Trim() == ""))
             {
                 return -1;
             }
@@ -96,23 +96,23 @@ namespace TORSADEX.HR.SERVICES.EMAIL.DATA
             // ds as an empty DataSet with no tables, which the next check turns into -1.
             if (lvCase.ToLower() == "Applicants".ToLower())
             {
-                ds = GetApplicants(lvsenderids);
+                ds = GetApplicants(lvrecipientids);
             }
             else if (lvCase.ToLower() == "Employees".ToLower())
             {
-                ds = GetEmployees(lvsenderids);
+                ds = GetEmployees(lvrecipientids);
             }
 
             // Looked up once outside the loop because the template and key value are the same for
             // every recipient.
-            dstemp = GetDocumentsByDocKeyValue(lvtemplateId,lvDocKeyValue);
-            // dstemp.Tables[0] is read without a table-count check, so this relies on the query
-            // always returning one table.
-            if ( (ds.Tables.Count < 1) || (ds.Tables[0].Rows.Count < 1) || (dstemp.Tables[0].Rows.Count < 1) )
+            dsdocuments = GetDocumentsByDocKeyValue(lvtemplateId,lvDocKeyValue);
+            // dsdocuments.Tables[0] is read without a table-count check, so this relies on the
+            // query always returning one table.
+            if ( (ds.Tables.Count < 1) || (ds.Tables[0].Rows.Count < 1) || (dsdocuments.Tables[0].Rows.Count < 1) )
             {
                 return -1;
             }
-            dvfilter = dstemp.Tables[0].DefaultView;
+            dvfilter = dsdocuments.Tables[0].DefaultView;
             // Find on a DataView needs a Sort on the searched column; without it Find throws.
             dvfilter.Sort = "DOC_KEYVALUES";
 
@@ -137,40 +137,40 @@ namespace TORSADEX.HR.SERVICES.EMAIL.DATA
                 // The search key is the same on every pass, so every recipient gets the same
                 // letter. When no row matches, Letter keeps its previous value, which is an empty
                 // string on the first pass.
-                lvstatus = dvfilter.Find(lvDocKeyValue);
-                if (lvstatus >= 0)
+                lvdocindex = dvfilter.Find(lvDocKeyValue);
+                if (lvdocindex >= 0)
                 {
                     // The row index from Find is applied to Table.Rows; this gives the matching
                     // row only while the view's sorted order equals the table's row order.
-                    if (dvfilter.Table.Rows[lvstatus]["DOC_LETTER"] != null
-                     && dvfilter.Table.Rows[lvstatus]["DOC_LETTER"].ToString() != "")
+                    if (dvfilter.Table.Rows[lvdocindex]["DOC_LETTER"] != null
+                     && dvfilter.Table.Rows[lvdocindex]["DOC_LETTER"].ToString() != "")
                     {
-                        Letter = dvfilter.Table.Rows[lvstatus]["DOC_LETTER"].ToString();
+                        Letter = dvfilter.Table.Rows[lvdocindex]["DOC_LETTER"].ToString();
                     }
                     else
                         continue;
                 }
                 
-                // AdminMaiObj and envMaster are reused across iterations, so each field must be
-                // reassigned here before every insert.
-                AdminMaiObj.MailQueueID = Guid.NewGuid().ToString();
-                AdminMaiObj.MailQueueDate = DateTime.Today;
-                AdminMaiObj.MailQueueStatus = "Pending";
-                AdminMaiObj.MailQueueRecipent = Recipent;
-                AdminMaiObj.MailQueueSubject = Subject;
-                AdminMaiObj.MailQueueBody = Letter;
+                // AdminMailQueueObj and envMaster are reused across iterations, so each field must
+                // be reassigned here before every insert.
+                AdminMailQueueObj.MailQueueID = Guid.NewGuid().ToString();
+                AdminMailQueueObj.MailQueueDate = DateTime.Today;
+                AdminMailQueueObj.MailQueueStatus = "Pending";
+                AdminMailQueueObj.MailQueueRecipent = Recipent;
+                AdminMailQueueObj.MailQueueSubject = Subject;
+                AdminMailQueueObj.MailQueueBody = Letter;
                 // Expiry is one month from the current time, while the queue date keeps only
                 // today's date. For example, queued on 31 January gives an expiry on 28 or 29
                 // February.
-                AdminMaiObj.MailQueueExpiry = DateTime.Now.AddMonths(1);
+                AdminMailQueueObj.MailQueueExpiry = DateTime.Now.AddMonths(1);
                 try
                 {
-                    envMaster.SetMaster(AdminMaiObj);
-                    inscount = adminmai.Insert(envMaster);
+                    envMaster.SetMaster(AdminMailQueueObj);
+                    inscount = adminMailQueue.Insert(envMaster);
                 }
-                catch (Exception excg)
+                catch (Exception ex)
                 {
-                    exceptionMessage = Utilities.GetExceptionMessage(excg.Message);
+                    exceptionMessage = Utilities.GetExceptionMessage(ex.Message);
                     return -1;
                 }
             }
@@ -243,29 +243,29 @@ namespace TORSADEX.HR.SERVICES.EMAIL.DATA
         /// </summary>
         public int SendEmailToEmployees(IEnvelope _Envelope)
         {
-            IBLOperations adminmai = ADMIN.BUSINESSLOGIC.AdminBLFactory.GetAdminMailQueue();
+            IBLOperations adminMailQueue = ADMIN.BUSINESSLOGIC.AdminBLFactory.GetAdminMailQueue();
             EmailsSchema Obj = _Envelope.GetMaster() as EmailsSchema;
-            AdminMailQueueSchema AdminMaiObj = new AdminMailQueueSchema();
+            AdminMailQueueSchema AdminMailQueueObj = new AdminMailQueueSchema();
             IEnvelope envMaster = new Envelope();
             int inscount = -1;
             
-            AdminMaiObj.MailQueueID = Guid.NewGuid().ToString();
-            AdminMaiObj.MailQueueDate = DateTime.Today;
-            AdminMaiObj.MailQueueStatus = "Pending";
-            AdminMaiObj.MailQueueFrom = Obj.EmailFrom;
-            AdminMaiObj.MailQueueRecipent = Obj.RecipientEmail;
-            AdminMaiObj.MailQueueSubject = Obj.Subject;
-            AdminMaiObj.MailQueueBody = Obj.EmailBody;
-            AdminMaiObj.MailQueueExpiry = DateTime.Now.AddMonths(1);
+            AdminMailQueueObj.MailQueueID = Guid.NewGuid().ToString();
+            AdminMailQueueObj.MailQueueDate = DateTime.Today;
+            AdminMailQueueObj.MailQueueStatus = "Pending";
+            AdminMailQueueObj.MailQueueFrom = Obj.EmailFrom;
+            AdminMailQueueObj.MailQueueRecipent = Obj.RecipientEmail;
+            AdminMailQueueObj.MailQueueSubject = Obj.Subject;
+            AdminMailQueueObj.MailQueueBody = Obj.EmailBody;
+            AdminMailQueueObj.MailQueueExpiry = DateTime.Now.AddMonths(1);
 
             try
             {
-                envMaster.SetMaster(AdminMaiObj);
-                inscount = adminmai.Insert(envMaster);
+                envMaster.SetMaster(AdminMailQueueObj);
+                inscount = adminMailQueue.Insert(envMaster);
             }
-            catch (Exception excg)
+            catch (Exception ex)
             {
-                String exceptionMessage = Utilities.GetExceptionMessage(excg.Message);
+                String exceptionMessage = Utilities.GetExceptionMessage(ex.Message);
                 return -1;
             }
             return inscount;
@@ -274,15 +274,15 @@ namespace TORSADEX.HR.SERVICES.EMAIL.DATA
 
         /// <summary>
         /// Queues one message from the first looked-up sender to the first looked-up recipient. Any
-        /// case other than "Employees" leaves dstemp with no tables and returns -1.
+        /// case other than "Employees" leaves dsemployees with no tables and returns -1.
         /// </summary>
         public int GenerateEmails_ByDocId(IEnvelope _Envelope)
         {
-            IBLOperations adminmai = ADMIN.BUSINESSLOGIC.AdminBLFactory.GetAdminMailQueue();
+            IBLOperations adminMailQueue = ADMIN.BUSINESSLOGIC.AdminBLFactory.GetAdminMailQueue();
             IEnvelope envMaster = new Envelope();
-            AdminMailQueueSchema AdminMaiObj = new AdminMailQueueSchema();
+            AdminMailQueueSchema AdminMailQueueObj = new AdminMailQueueSchema();
             EmailsSchema Obj = _Envelope.GetMaster() as EmailsSchema;
-            DataSet dstemp = new DataSet();
+            DataSet dsemployees = new DataSet();
             String lvCase;
             String Recipent = "";
             String Sender = "";
@@ -297,51 +297,51 @@ namespace TORSADEX.HR.SERVICES.EMAIL.DATA
 
             if (lvCase.ToLower() == "Employees".ToLower())
             {
-                dstemp = GetEmployees(Obj.RecipientIds);
+                dsemployees = GetEmployees(Obj.RecipientIds);
             }
 
-            if (dstemp.Tables.Count < 1 || dstemp.Tables[0].Rows.Count < 1)
+            if (dsemployees.Tables.Count < 1 || dsemployees.Tables[0].Rows.Count < 1)
             {
                 return -1;
             }
             // A blank address is not rejected here; Recipent stays an empty string and is queued
             // as is.
-            if (dstemp.Tables[0].Rows[0]["RECIPIENT_EMAIL"] != null
-                     && dstemp.Tables[0].Rows[0]["RECIPIENT_EMAIL"].ToString() != "")
+            if (dsemployees.Tables[0].Rows[0]["RECIPIENT_EMAIL"] != null
+                     && dsemployees.Tables[0].Rows[0]["RECIPIENT_EMAIL"].ToString() != "")
             {
-                Recipent = dstemp.Tables[0].Rows[0]["RECIPIENT_EMAIL"].ToString();
+                Recipent = dsemployees.Tables[0].Rows[0]["RECIPIENT_EMAIL"].ToString();
             }
 
-            // dstemp is overwritten here, so the recipient address must already be read before
-            // this lookup.
+            // dsemployees is overwritten here, so the recipient address must already be read
+            // before this lookup.
             if (lvCase.ToLower() == "Employees".ToLower())
             {
-                dstemp = GetEmployees(Obj.SenderIds);
+                dsemployees = GetEmployees(Obj.SenderIds);
             }
 
-            if (dstemp.Tables.Count < 1 || dstemp.Tables[0].Rows.Count < 1)
+            if (dsemployees.Tables.Count < 1 || dsemployees.Tables[0].Rows.Count < 1)
             {
                 return -1;
             }
-            if (dstemp.Tables[0].Rows[0]["RECIPIENT_EMAIL"] != null
-                     && dstemp.Tables[0].Rows[0]["RECIPIENT_EMAIL"].ToString() != "")
+            if (dsemployees.Tables[0].Rows[0]["RECIPIENT_EMAIL"] != null
+                     && dsemployees.Tables[0].Rows[0]["RECIPIENT_EMAIL"].ToString() != "")
             {
-                Sender = dstemp.Tables[0].Rows[0]["RECIPIENT_EMAIL"].ToString();
+                Sender = dsemployees.Tables[0].Rows[0]["RECIPIENT_EMAIL"].ToString();
             }
 
-            AdminMaiObj.MailQueueID = Guid.NewGuid().ToString();
-            AdminMaiObj.MailQueueDate = DateTime.Today;
-            AdminMaiObj.MailQueueStatus = "Pending";
-            AdminMaiObj.MailQueueFrom = Sender;
-            AdminMaiObj.MailQueueRecipent = Recipent;
-            AdminMaiObj.MailQueueSubject = Obj.Subject;
-            AdminMaiObj.MailQueueEnteredBy = Obj.UserID;
-            AdminMaiObj.MailQueueBody = Obj.EmailBody;
-            AdminMaiObj.MailQueueExpiry = DateTime.Now.AddMonths(1);
+            AdminMailQueueObj.MailQueueID = Guid.NewGuid().ToString();
+            AdminMailQueueObj.MailQueueDate = DateTime.Today;
+            AdminMailQueueObj.MailQueueStatus = "Pending";
+            AdminMailQueueObj.MailQueueFrom = Sender;
+            AdminMailQueueObj.MailQueueRecipent = Recipent;
+            AdminMailQueueObj.MailQueueSubject = Obj.Subject;
+            AdminMailQueueObj.MailQueueEnteredBy = Obj.UserID;
+            AdminMailQueueObj.MailQueueBody = Obj.EmailBody;
+            AdminMailQueueObj.MailQueueExpiry = DateTime.Now.AddMonths(1);
             try
             {
-                envMaster.SetMaster(AdminMaiObj);
-                inscount = adminmai.Insert(envMaster);
+                envMaster.SetMaster(AdminMailQueueObj);
+                inscount = adminMailQueue.Insert(envMaster);
             }
             catch
             {

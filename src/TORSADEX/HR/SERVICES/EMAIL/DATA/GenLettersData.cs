@@ -246,11 +246,11 @@ namespace TORSADEX.HR.SERVICES.EMAIL.DATA
 
                         // A null result from GetNameByTitle would make the ToLower call below
                         // throw.
-                        string str = objIBLEntities.GetNameByTitle(objIBLBookMark.Entity);
+                        string propertyName = objIBLEntities.GetNameByTitle(objIBLBookMark.Entity);
 
                         dt.Rows[dt.Rows.Count - 1]["Entity"] = objIBLBookMark.Entity;
 
-                        if (str.ToLower().Trim() == "today")
+                        if (propertyName.ToLower().Trim() == "today")
                         {
                             dt.Rows[dt.Rows.Count - 1]["EntityData"] = DateTime.Today;
                         }
@@ -488,7 +488,7 @@ namespace TORSADEX.HR.SERVICES.EMAIL.DATA
                     swHtml.Write("<td align='left' valign='top'>");
                     // Captions and cell values are HTML-encoded so data text cannot break the
                     // markup.
-                    swHtml.Write(System.Net.WebUtility.HtmlEncode(dvTable.Table.Columns[j].Caption.ToString()));
+                    swHtml.Write(System.Net.WebUtility.HtmlEncode(dvTable.Table.Columns[j].Caption));
                     swHtml.Write("</td>");
                 }
             }
