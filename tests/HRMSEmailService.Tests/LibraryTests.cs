@@ -8,7 +8,7 @@ using Xunit;
 
 namespace HRMSEmailService.Tests
 {
-    /// <summary>Jobs L1 to L6: the TORSADEX library as the HRMS application calls it.</summary>
+    /// <summary>The TORSADEX library as the HRMS application calls it.</summary>
     public class LibraryTests
     {
         private static readonly IBLEmails Emails = EmailsBLFactory.GetEmailsBL() as IBLEmails;

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace HRMSEmailService.Tests
 {
-    /// <summary>Job S3: the tick queues assessment reminders (PerformaceEmail=1 in the tests' config).</summary>
+    /// <summary>The tick queues assessment reminders (PerformaceEmail=1 in the tests' config).</summary>
     public class ReminderTests
     {
         private static readonly string[] Tables = { "SETUP_EMPLOYEE", "SETUP_EMPLOYEEPLACEMENT", "JPFL_JD", "PRFM_ASMNTPLAN", "PRFM_ASMNTPLANSTAGE",

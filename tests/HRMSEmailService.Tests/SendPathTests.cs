@@ -5,7 +5,7 @@ using Xunit;
 
 namespace HRMSEmailService.Tests
 {
-    /// <summary>Jobs S4 and S5: the two send paths that a caller runs instead of the timer's.</summary>
+    /// <summary>The two send paths that a caller runs instead of the timer's.</summary>
     public class SendPathTests
     {
         private static string QueueThree(string marker)
